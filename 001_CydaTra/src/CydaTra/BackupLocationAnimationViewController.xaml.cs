@@ -1,0 +1,51 @@
+using BetterDP;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CydaTra
+{
+	public partial class BackupLocationAnimationViewController : ViewKit.ViewController
+	{
+		/// <summary>
+		/// Registers the [DP] properties once for the type, before any instance is created.
+		/// </summary>
+		static BackupLocationAnimationViewController()
+		{
+			DP.InitializeProperties(typeof(BackupLocationAnimationViewController));
+		}
+
+		public BackupLocationAnimationViewController()
+		{
+			InitializeComponent();
+		}
+
+		#region Instance implementation
+
+		#region Properties
+
+		[DP] public string InfoLabel { get; set; }
+
+		[DP] public bool IsAnimating { get; set; }
+
+		#endregion
+
+		#region Methods
+
+		/// <summary>
+		/// Only sets IsAnimating; the view reacts to the flag.
+		/// </summary>
+		public void Play()
+		{
+			IsAnimating = true;
+		}
+
+		public void Stop()
+		{
+			IsAnimating = false;
+		}
+
+		#endregion
+
+		#endregion
+	}
+}
