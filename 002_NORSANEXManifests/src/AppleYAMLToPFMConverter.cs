@@ -266,9 +266,9 @@ namespace NORSANEX.Manifests
                         var yamlRangeList = yamlKey.Rangelist;
                         if (yamlRangeList != null)
                         {
-                            foreach (var yamlRange in yamlRangeList)
+                            foreach (var yamlRangeItem in yamlRangeList)
                             {
-                                var nsObjectItem = GetNSObjectFromDotNETObject(yamlRange, type);
+                                var nsObjectItem = GetNSObjectFromDotNETObject(yamlRangeItem, type);
                                 if (nsObjectItem != null)
                                 {
                                     pfmRangeList.Add(nsObjectItem);
@@ -359,7 +359,7 @@ namespace NORSANEX.Manifests
 
                         // Min and max are converted with the key's own type, so a bound that does
                         // not parse is omitted on its own.
-                        if (yamlKey.Range is Range yamlRange)
+                        if (yamlKey.Range is NORSANEX.Manifests.AppleYAML.Range yamlRange)
                         {
                             var yamlMin = yamlRange.Min;
                             if (yamlMin != null)

@@ -278,7 +278,7 @@ namespace NORSANEX.Manifests
                 // Only the first link with Rel "Documentation" is used; its Href is added as
                 // given.
                 var documentationLink = links.FirstOrDefault(link => link.Rel == "Documentation");
-                if (documentationLink != null)
+                if (documentationLink.Rel != null)
                     pfmSubkey.Add("pfm_documentation_url", documentationLink.Href);
             }
 

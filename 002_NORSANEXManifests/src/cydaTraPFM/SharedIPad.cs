@@ -68,7 +68,7 @@ namespace NORSANEX.Manifests.cydaTraPFM
 			Mode == other.Mode &&
 			DeviceChannel == other.DeviceChannel &&
 			UserChannel == other.UserChannel &&
-			AllowedScopes == other.AllowedScopes;
+			(AllowedScopes == other.AllowedScopes || (AllowedScopes != null && other.AllowedScopes != null && AllowedScopes.SequenceEqual(other.AllowedScopes)));
 
 		public override bool Equals(object obj) => obj is SharedIPad && Equals((SharedIPad)obj);
 		/// <summary>
@@ -89,7 +89,7 @@ namespace NORSANEX.Manifests.cydaTraPFM
 			pfmFragment.Set("pfmx_mode", Mode?.RawValue());
 			pfmFragment.Set("pfmx_device_channel", (object)DeviceChannel);
 			pfmFragment.Set("pfmx_user_channel", (object)UserChannel);
-			pfmFragment.Set("pfmx_allowed_scopes", AllowedScopes?.ToList());
+			pfmFragment.Set("pfmx_allowed_scopes", AllowedScopes?.ToList<object>());
 
 			return pfmFragment;
 		}
