@@ -1,6 +1,5 @@
 using DevKit.AppCenter;
 using DevKit.Updates;
-using CydaTra.DevMate;
 using CydaTra.Helpers;
 using static CydaTra.Helpers.IPC;
 using CydaTra.Properties;
@@ -96,6 +95,7 @@ namespace CydaTra
                     Event.Track(e, p);
             });
             FrameworkSettings.GetInstance();
+            Devices.iTunesServiceManager.GetInstance().StartiTunesService();
 
             // Status bar icon
             Icon notifyIconChosen = null;
@@ -142,7 +142,7 @@ namespace CydaTra
 
             // Add context menu for status bar icon
             Messenger messenger;
-            ContextMenu menu = new ContextMenu();
+            var menu = new System.Windows.Forms.ContextMenu();
             var itemQuitCydaTra = new System.Windows.Forms.MenuItem();
             var itemOpenFinder = new System.Windows.Forms.MenuItem();
             var itemOpenPreferences = new System.Windows.Forms.MenuItem();
@@ -181,6 +181,7 @@ namespace CydaTra
                 // area after exit.
                 NotificationIcon.Visible = false;
                 NotificationIcon.Dispose();
+                Devices.iTunesServiceManager.GetInstance().StopiTunesService();
             });
 
             // MessengerFor can return null; in that case the main application's messages are

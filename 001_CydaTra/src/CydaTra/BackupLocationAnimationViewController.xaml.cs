@@ -23,9 +23,9 @@ namespace CydaTra
 
 		#region Properties
 
-		[DP] public string InfoLabel { get; set; }
+		[DP] public string InfoLabel { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP] public bool IsAnimating { get; set; }
+		[DP] public bool IsAnimating { get => this.Get<bool>(); set => this.Set(value); }
 
 		#endregion
 

@@ -9,6 +9,17 @@ using System.Windows.Media;
 
 namespace CydaTra
 {
+	/// <summary>
+	/// Shows one BackupLocationItem (its DataContext) in the backup location list.
+	/// </summary>
+	public partial class BackupLocationItemView : System.Windows.Controls.UserControl
+	{
+		public BackupLocationItemView()
+		{
+			InitializeComponent();
+		}
+	}
+
 	public class BackupLocationItem : DependencyObject
 	{
 		static BackupLocationItem()
@@ -79,33 +90,33 @@ namespace CydaTra
 
 		#region Properties
 
-		[DP] public string Path { get; set; }
+		[DP] public string Path { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP] public string Name { get; set; }
+		[DP] public string Name { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP] public DriveInfo Info { get; set; }
+		[DP] public DriveInfo Info { get => this.Get<DriveInfo>(); set => this.Set(value); }
 
-		[DP] public string UnavailableDescription { get; set; }
+		[DP] public string UnavailableDescription { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP(DefaultValue = 0)] public int DefaultSortOrder { get; set; }
+		[DP(DefaultValue = 0)] public int DefaultSortOrder { get => this.Get<int>(); set => this.Set(value); }
 
-		[DP] public bool IsAvailable { get; set; }
+		[DP] public bool IsAvailable { get => this.Get<bool>(); set => this.Set(value); }
 
-		[DP(DefaultValue = (bool)true)] public bool CanRemove { get; set; }
+		[DP(DefaultValue = (bool)true)] public bool CanRemove { get => this.Get<bool>(); set => this.Set(value); }
 
-		[DP] public ImageSource Icon { get; set; }
+		[DP] public ImageSource Icon { get => this.Get<ImageSource>(); set => this.Set(value); }
 
-		[DP] public long? AvailableBytes { get; set; }
+		[DP] public long? AvailableBytes { get => this.Get<long?>(); set => this.Set(value); }
 
-		[DP] public long? TotalBytes { get; set; }
+		[DP] public long? TotalBytes { get => this.Get<long?>(); set => this.Set(value); }
 
-		[DP] public string TotalBytesText { get; set; }
+		[DP] public string TotalBytesText { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP] public string AvailableBytesText { get; set; }
+		[DP] public string AvailableBytesText { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP(DefaultValue = (bool)false)] public bool IsDefault { get; set; }
+		[DP(DefaultValue = (bool)false)] public bool IsDefault { get => this.Get<bool>(); set => this.Set(value); }
 
-		[DP(DefaultValue = "")] public string AccessibilityLabel { get; set; }
+		[DP(DefaultValue = "")] public string AccessibilityLabel { get => this.Get<string>(); set => this.Set(value); }
 
 		#endregion
 

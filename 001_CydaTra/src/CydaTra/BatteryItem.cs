@@ -6,8 +6,8 @@ namespace CydaTra
 {
     public class BatteryItem : System.Windows.DependencyObject
     {
-        [DP] public string Title { get; set; }
-        [DP] public ushort Value { get; set; }
+        [DP] public string Title { get => this.Get<string>(); set => this.Set(value); }
+        [DP] public ushort Value { get => this.Get<ushort>(); set => this.Set(value); }
 
         public static List<BatteryItem> StandardItems() => new List<BatteryItem>
             {

@@ -56,7 +56,7 @@ namespace CydaTra
         static DeviceSettingsAutomaticBackupViewController() => DP.InitializeProperties(typeof(DeviceSettingsAutomaticBackupViewController));
         public bool EnableScrolling => true;
 
-        int CurrentFrequencyInSeconds;
+        long CurrentFrequencyInSeconds;
         string PreviousTextFieldValue = "1";
         bool IgnoreUpdates;
 
@@ -171,11 +171,11 @@ namespace CydaTra
                 SelectedBattery != BatteryItems.FirstOrDefault(o => o.Value == info.minBattery());
         }
 
-        static bool IsMultipleOf(int x, int n) => (x % n) == 0;
+        static bool IsMultipleOf(long x, long n) => (x % n) == 0;
 
         static bool IsMultipleOf(ulong x, ulong n) => (x % n) == 0;
 
-        int GetFrequencyInSeconds()
+        long GetFrequencyInSeconds()
         {
             if (!EnableAutomaticBackup)
             {
@@ -195,9 +195,8 @@ namespace CydaTra
             var multiplier = SegmentedControlMonth.IsSelected ? 30 : (SegmentedControlWeek.IsSelected ? 7 : 1);
 
             // Clamps the typed count to 1..999 before scaling, so out-of-range text still gives a
-            // schedule. Example: "3" with weeks selected gives 3 * 7 * 86400 = 1814400 seconds; at
-            // the 999-month maximum the product stays inside int range.
-            return Math.Max(Math.Min(frequency, MaximumFrequency), MinimumFrequency) * multiplier * 3600 * 24;
+            // schedule. Example: "3" with weeks selected gives 3 * 7 * 86400 = 1814400 seconds.
+            return Math.Max(Math.Min(frequency, MaximumFrequency), MinimumFrequency) * multiplier * 3600L * 24;
         }
 
         void ShowHelp()
@@ -213,7 +212,7 @@ namespace CydaTra
             if (device != null && SelectedHour1 != null && SelectedHour2 != null && SelectedBattery != null)
             {
                 // The frequency is 0 when backup is off, which stores it as disabled.
-                device.setAutoBackupConfig((ulong)GetFrequencyInSeconds(), SelectedHour1.Hour, SelectedHour2.Hour, false, SelectedBattery.Value);
+                device.setAutoBackupConfig((ulong)GetFrequencyInSeconds(), AutoBackupCustomTime ? SelectedHour1.Hour : (ushort)0, AutoBackupCustomTime ? SelectedHour2.Hour : (ushort)0, device.getAutoBackupConfig()?.unsafePointer()?.launchTaskWhenConnectingViaUSB() ?? false, SelectedBattery.Value);
             }
             Reset();
         }

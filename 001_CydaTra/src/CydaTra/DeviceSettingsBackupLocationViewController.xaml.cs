@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using BetterDP;
 using NORSANEX;
 using DevKit;
-using DevKit.Commands;
 using CydaTra.UICustom.DialogBox;
 using ViewKit;
 
@@ -18,7 +18,7 @@ namespace CydaTra
         /// and cleared when the view disappears.
         /// </summary>
         [DP]
-        public BackupLocationViewController BackupLocationViewController { get; set; }
+        public BackupLocationViewController BackupLocationViewController { get => this.Get<BackupLocationViewController>(); set => this.Set(value); }
         /// <summary>
         /// Location the device currently backs up to, or null when there is no iOS device or its
         /// volume is not mounted; GetStatus reports Error for null.
@@ -26,19 +26,19 @@ namespace CydaTra
         private BackupLocationItem CurrentBackupLocation = null;
 
         [DP]
-        public DeviceItem Item { get; set; }
+        public DeviceItem Item { get => this.Get<DeviceItem>(); set => this.Set(value); }
 
         [DP]
-        public string Title { get; set; }
+        public string Title { get => this.Get<string>(); set => this.Set(value); }
 
         [DP]
-        public bool Saving { get; set; }
+        public bool Saving { get => this.Get<bool>(); set => this.Set(value); }
 
         [DP]
-        public bool EnableSaveAndDiscard { get; set; }
+        public bool EnableSaveAndDiscard { get => this.Get<bool>(); set => this.Set(value); }
 
         [DP(DefaultValue = true)]
-        public bool ShowPreferencesButton { get; set; }
+        public bool ShowPreferencesButton { get => this.Get<bool>(); set => this.Set(value); }
 
         private Action StatusChangedCallback = null;
         public bool EnableScrolling => false;
@@ -150,10 +150,8 @@ namespace CydaTra
 
                 Dispatcher.Invoke(delegate ()
                 {
-                    // Runs while Saving is still true, so the Save and Discard buttons stay
-                    // enabled until the path change has finished.
-                    UpdateSaveDiscardButtons();
                     Saving = false;
+                    UpdateSaveDiscardButtons();
                     UpdateCurrentBackupLocation();
 
                     callback?.Invoke();
@@ -304,7 +302,7 @@ namespace CydaTra
                 {
                     { "volumename", item.Name }
                 });
-                InfoViewController.DisplayStyle = InfoViewController.DisplayStyles.Info;
+                InfoViewController.DisplayStyle = InfoViewController.DisplayStyles.Information;
             }
 
             // The spyware variant adds a second line of text; Info2 is never cleared here for

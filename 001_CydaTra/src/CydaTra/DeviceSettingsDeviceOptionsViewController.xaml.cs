@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using BetterDP;
 using NORSANEX;
 using DevKit;
-using DevKit.Commands;
 using ViewKit;
 
 namespace CydaTra
@@ -13,23 +13,23 @@ namespace CydaTra
         public bool EnableScrolling => true;
 
         [DP]
-        public DeviceItem Item { get; set; }
+        public DeviceItem Item { get => this.Get<DeviceItem>(); set => this.Set(value); }
 
         [DP]
-        public string Title { get; set; }
+        public string Title { get => this.Get<string>(); set => this.Set(value); }
 
         [DP]
-        public Wizards.Options.DeviceSettingsWizardViewController DeviceSettingsViewController { get; set; }
+        public Wizards.Options.DeviceSettingsWizardViewController DeviceSettingsViewController { get => this.Get<Wizards.Options.DeviceSettingsWizardViewController>(); set => this.Set(value); }
 
         [DP]
-        public FrameworkElement ContentElement { get; set; }
+        public FrameworkElement ContentElement { get => this.Get<FrameworkElement>(); set => this.Set(value); }
 
         /// <summary>
         /// This is registered directly rather than through [DP] so it can be one-way bound to the
         /// wizard's own EnableSaveAndDiscard.
         /// </summary>
         public static DependencyProperty EnableSaveAndDiscardProperty = DependencyProperty.Register("EnableSaveAndDiscard", typeof(bool), typeof(DeviceSettingsDeviceOptionsViewController),
-                                                                                                    new PropertyMetadata(null));
+                                                                                                    new PropertyMetadata(false));
 
         public bool EnableSaveAndDiscard
         {

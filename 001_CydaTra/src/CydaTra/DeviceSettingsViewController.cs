@@ -25,20 +25,20 @@ namespace CydaTra
             Backup
         }
         
-        [DP] public DeviceItem Item { get; set; }
-        [DP] public IDeviceSetting ContentViewController { get; set; }
-        [DP] public UserControl ToolbarController { get; set; }
-        [DP] private bool HasSaveDiscardButtons { get; set; }
-        [DP(DefaultValue = Visibility.Collapsed)] private Visibility SaveDiscardButtonsVisibilityOnFirstTime { get; set; }
-        [DP] private System.Windows.Documents.ListItem SelectedItem { get; set; }
-        [DP] private ScrollBarVisibility ContentScrollBarVisibility { get; set; }
-        [DP(DefaultValue = true)] public bool ShowToolbar { get; set; }
-        [DP] public bool ShowButtonsSeparator { get; set; }
+        [DP] public DeviceItem Item { get => this.Get<DeviceItem>(); set => this.Set(value); }
+        [DP] public IDeviceSetting ContentViewController { get => this.Get<IDeviceSetting>(); set => this.Set(value); }
+        [DP] public UserControl ToolbarController { get => this.Get<UserControl>(); set => this.Set(value); }
+        [DP] private bool HasSaveDiscardButtons { get => this.Get<bool>(); set => this.Set(value); }
+        [DP(DefaultValue = Visibility.Collapsed)] private Visibility SaveDiscardButtonsVisibilityOnFirstTime { get => this.Get<Visibility>(); set => this.Set(value); }
+        [DP] private System.Windows.Documents.ListItem SelectedItem { get => this.Get<System.Windows.Documents.ListItem>(); set => this.Set(value); }
+        [DP] private ScrollBarVisibility ContentScrollBarVisibility { get => this.Get<ScrollBarVisibility>(); set => this.Set(value); }
+        [DP(DefaultValue = true)] public bool ShowToolbar { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public bool ShowButtonsSeparator { get => this.Get<bool>(); set => this.Set(value); }
         /// <summary>
         /// Registered by hand, not with [DP], so the constructor can bind it to the shown page's
         /// own EnableSaveAndDiscard.
         /// </summary>
-        public static DependencyProperty EnableSaveAndDiscardProperty = DependencyProperty.Register(nameof(EnableSaveAndDiscard), typeof(bool), typeof(DeviceSettingsViewController), new PropertyMetadata(null));
+        public static DependencyProperty EnableSaveAndDiscardProperty = DependencyProperty.Register(nameof(EnableSaveAndDiscard), typeof(bool), typeof(DeviceSettingsViewController), new PropertyMetadata(false));
         public bool EnableSaveAndDiscard { get { return (bool)GetValue(EnableSaveAndDiscardProperty); } set { SetValue(EnableSaveAndDiscardProperty, value); } }
 
         public IndexPath IndexPath { get; set; } = new IndexPath();
@@ -104,10 +104,9 @@ namespace CydaTra
         {
             base.ViewDidAppear();
 
-            // Sets the items before the select handler is attached, so selecting the first item
-            // here does not call ShowController.
             SidebarViewController.SetItems(SidebarItems);
             SidebarViewController.SelectFirstItem();
+            ShowController(SidebarItems[0].Controller);
 
             // Reassigned on every appearance and cleared on disappearance, so a hidden view never
             // reacts to sidebar selection.

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using BetterDP;
 using NORSANEX;
+using NORSANEX.Notifications;
 using DevKit;
 using ViewKit;
 
@@ -13,10 +14,10 @@ namespace CydaTra
 {
     public partial class DeviceSettingsWiFiViewController : ViewController, IDeviceSetting, ISwitchable
     {
-        [DP] public DeviceItem Item { get; set; }
-        [DP] public string Title { get; set; }
-        [DP] public bool IsUpdatingWifi { get; set; }
-        [DP] public bool WifiIsEnabled { get; set; }
+        [DP] public DeviceItem Item { get => this.Get<DeviceItem>(); set => this.Set(value); }
+        [DP] public string Title { get => this.Get<string>(); set => this.Set(value); }
+        [DP] public bool IsUpdatingWifi { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public bool WifiIsEnabled { get => this.Get<bool>(); set => this.Set(value); }
         /// <summary>
         /// Set by the sidebar item so that it can refresh its status icon when WifiIsEnabled
         /// changes.
@@ -150,8 +151,8 @@ namespace CydaTra
     
     public class BackupKeepDaysItem : DependencyObject
     {
-        [DP] public ushort Days { get; set; }
-        [DP] public string Description { get; set; }
+        [DP] public ushort Days { get => this.Get<ushort>(); set => this.Set(value); }
+        [DP] public string Description { get => this.Get<string>(); set => this.Set(value); }
         
         static BackupKeepDaysItem() { DP.InitializeProperties(typeof(BackupKeepDaysItem)); }
 

@@ -48,10 +48,13 @@ namespace CydaTra
 			{
 				if (e.ChangedButton == MouseButton.Left)
 				{
+					var left = Left;
+					var top = Top;
 					DragMove();
 					// Set after DragMove returns, because DragMove blocks until the left button is
-					// released.
-					HasBeenDragged = true;
+					// released. A click that does not move the window is no drag.
+					if (Left != left || Top != top)
+						HasBeenDragged = true;
 				}
 			};
 
@@ -77,6 +80,7 @@ namespace CydaTra
 					if (Properties.Settings.Default.firstLaunch)
 					{
 						app.EnableLoginItem(null);
+						Properties.Settings.Default.firstLaunch = false;
 					}
 				});
 			}
@@ -160,7 +164,7 @@ namespace CydaTra
 
 		private StartWindow.StartWindow StartWindow { get; set; }
 
-		[DP] public bool HasBeenDragged { get; set; }
+		[DP] public bool HasBeenDragged { get => this.Get<bool>(); set => this.Set(value); }
 
 		public string DeviceID => null;
 
@@ -574,8 +578,8 @@ namespace CydaTra
 			this.InitializeProperties();
 		}
 
-		[DP] public string Title { get; set; }
+		[DP] public string Title { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP] public long Value { get; set; }
+		[DP] public long Value { get => this.Get<long>(); set => this.Set(value); }
 	}
 }

@@ -15,7 +15,7 @@ namespace CydaTra
         public override WizardWindowDelegate.BehaviorStyle Behavior => OverrideBehavior;
         public WizardWindowDelegate.BehaviorStyle OverrideBehavior { get; set; }
 
-        [DP] public DeviceSettingsViewController Controller { get; set; }
+        [DP] public DeviceSettingsViewController Controller { get => this.Get<DeviceSettingsViewController>(); set => this.Set(value); }
 
         readonly string ActionTitle;
         readonly DeviceSettingsViewController.Kind Kind;

@@ -10,8 +10,8 @@ namespace CydaTra
     /// </summary>
     public partial class QuickTransferAnimationViewController : ViewController
     {
-        [DP] public string InfoLabel { get; set; }
-        [DP] public bool IsAnimating { get; set; }
+        [DP] public string InfoLabel { get => this.Get<string>(); set => this.Set(value); }
+        [DP] public bool IsAnimating { get => this.Get<bool>(); set => this.Set(value); }
 
         static QuickTransferAnimationViewController()
             => typeof(QuickTransferAnimationViewController).InitializeProperties();

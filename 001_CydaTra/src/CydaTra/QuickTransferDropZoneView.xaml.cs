@@ -10,7 +10,7 @@ namespace CydaTra
     /// </summary>
     public partial class QuickTransferDropZoneView : ViewController
     {
-        [DP] double QuickTransferDropZoneOpacity { get; set; }
+        [DP] double QuickTransferDropZoneOpacity { get => this.Get<double>(); set => this.Set(value); }
 
         static QuickTransferDropZoneView()
             => typeof(QuickTransferDropZoneView).InitializeProperties();
@@ -34,6 +34,6 @@ namespace CydaTra
         }
 
         private void UpdateOpacity()
-            => QuickTransferDropZoneOpacity = Appearance == VisualAppearance.Light ? 0.05 : 1;
+            => QuickTransferDropZoneOpacity = Appearance == VisualAppearance.Aqua ? 0.05 : 1;
     }
 }

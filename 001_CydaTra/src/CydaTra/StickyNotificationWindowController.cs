@@ -8,7 +8,7 @@ namespace CydaTra
 {
 	public partial class StickyNotificationWindowController : Window, StickyNotificationViewContainer
 	{
-		[DP] StickyNotificationViewController NotificationView { get; set; }
+		[DP] StickyNotificationViewController NotificationView { get => this.Get<StickyNotificationViewController>(); set => this.Set(value); }
 
 		static StickyNotificationWindowController()
             => typeof(StickyNotificationWindowController).InitializeProperties();

@@ -2,7 +2,7 @@ using System;
 
 
 using System.Collections.Specialized;
-using CydaTra.Helpers.IPC;
+using static CydaTra.Helpers.IPC;
 
 using System.Windows;
 

@@ -8,6 +8,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using ViewKit;
 using NORSANEX;
+using NORSANEX.Notifications;
+using Notifications = NORSANEX.Notifications;
 using CydaTra.UICustom;
 using CydaTra.UICustom.DialogBox;
 
@@ -384,7 +386,7 @@ namespace CydaTra.DeviceConsole
 
 		private void _ShowSettings(object sender, RoutedEventArgs e)
 		{
-			Window win = new DeviceConsoleSettingsWindowController();
+			System.Windows.Window win = new DeviceConsoleSettingsWindowController();
 			win.Owner = this;
 			win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 			win.Title = Title;

@@ -10,8 +10,8 @@ using NORSANEX;
 using CydaTra;
 using CydaTra.DataModel;
 using CydaTra.Helpers;
-using CydaTra.TextTools.Logger;
 using CydaTra.UICustom;
+using DialogBox = CydaTra.UICustom.DialogBox;
 
 namespace CydaTra.Devices
 {
@@ -194,10 +194,10 @@ namespace CydaTra.Devices
 						 new DialogBox.DialogButton(L10N.Localize("Continue_UserReply"), DialogBox.DialogButton.Behavior.Default, 1)
 					 };
 
-					var res = DialogBox.DialogBoxWindow.ShowDialogBoxWithCustomButtons(
+					var res = System.Windows.Application.Current.Dispatcher.Invoke(() => DialogBox.DialogBoxWindow.ShowDialogBoxWithCustomButtons(
 					        L10N.Localize("iPodIsMacFormatted_Title"),
 					        L10N.Localize("iPodIsMacFormatted_Info"),
-					        "", DialogBox.DialogKind.Warning, btns);
+					        "", DialogBox.DialogKind.Warning, btns));
 
 					// Choosing the download button leaves the device in _iPods but never mounts
 					// it.

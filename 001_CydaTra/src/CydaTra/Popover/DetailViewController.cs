@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,7 +11,7 @@ using NORSANEX;
 using NORSANEX.Notifications;
 using NORSANEXToolKitNET;
 using CydaTra.Helpers;
-using CydaTra.Helpers.IPC;
+using static CydaTra.Helpers.IPC;
 using CydaTra.Properties;
 using CydaTra.Shared;
 using Binding = System.Windows.Data.Binding;
@@ -20,40 +19,43 @@ using DateTime = System.DateTime;
 
 namespace CydaTra.Popover
 {
+    using System.Collections.ObjectModel;
+    using Application = System.Windows.Application;
+
     public partial class DetailViewController : UserControl
     {
         [DP]
-        public MiniDeviceItem Item { get; set; }
+        public MiniDeviceItem Item { get => this.Get<MiniDeviceItem>(); set => this.Set(value); }
         
         [DP]
-        public string BackupLocation { get; set; }
+        public string BackupLocation { get => this.Get<string>(); set => this.Set(value); }
 
         [DP]
-        public string BackupErrorMessage { get; set; }
+        public string BackupErrorMessage { get => this.Get<string>(); set => this.Set(value); }
 
         [DP]
-        public bool Loading { get; set; }
+        public bool Loading { get => this.Get<bool>(); set => this.Set(value); }
 
         [DP]
-        public bool ShowBackupView { get; set; }
+        public bool ShowBackupView { get => this.Get<bool>(); set => this.Set(value); }
 
         [DP]
-        public bool ShowNotificationView { get; set; }
+        public bool ShowNotificationView { get => this.Get<bool>(); set => this.Set(value); }
 
         [DP]
-        public ObservableCollection<DeviceInfoDetailItem> Infos { get; set; }
+        public ObservableCollection<DeviceInfoDetailItem> Infos { get => this.Get<ObservableCollection<DeviceInfoDetailItem>>(); set => this.Set(value); }
 
         [DP]
-        public ICollectionView InfosCollection { get; set; }
+        public ICollectionView InfosCollection { get => this.Get<ICollectionView>(); set => this.Set(value); }
 
         [DP]
-        public ObservableCollection<DeviceBackupItem> BackupItems { get; set; }
+        public ObservableCollection<DeviceBackupItem> BackupItems { get => this.Get<ObservableCollection<DeviceBackupItem>>(); set => this.Set(value); }
 
         [DP]
-        public ICollectionView BackupItemsCollection { get; set; }
+        public ICollectionView BackupItemsCollection { get => this.Get<ICollectionView>(); set => this.Set(value); }
 
         [DP]
-        public bool Dragging { get; set; }
+        public bool Dragging { get => this.Get<bool>(); set => this.Set(value); }
 
         private GenericObserver BackupObserver { get; set; }
 
@@ -536,19 +538,19 @@ namespace CydaTra.Popover
         }
         
         [DP]
-        public string Title { get; set; }
+        public string Title { get => this.Get<string>(); set => this.Set(value); }
         
         [DP]
-        public string Subtitle { get; set; }
+        public string Subtitle { get => this.Get<string>(); set => this.Set(value); }
         
         [DP]
-        public ImageSource Icon { get; set; }
+        public ImageSource Icon { get => this.Get<ImageSource>(); set => this.Set(value); }
         
         [DP]
-        public DateTime Date { get; set; }
+        public DateTime Date { get => this.Get<DateTime>(); set => this.Set(value); }
         
         [DP]
-        public VersionedBackupInfo Info { get; set; }
+        public VersionedBackupInfo Info { get => this.Get<VersionedBackupInfo>(); set => this.Set(value); }
     }
 
     public partial class DeviceMenu : UserControl
@@ -591,15 +593,15 @@ namespace CydaTra.Popover
         }
 
         [DP]
-        public DateTime Date { get; set; }
+        public DateTime Date { get => this.Get<DateTime>(); set => this.Set(value); }
 
         [DP]
-        public string Text { get; set; }
+        public string Text { get => this.Get<string>(); set => this.Set(value); }
 
         [DP]
-        public string DeviceName { get; set; }
+        public string DeviceName { get => this.Get<string>(); set => this.Set(value); }
         
         [DP]
-        public ImageSource Icon { get; set; }
+        public ImageSource Icon { get => this.Get<ImageSource>(); set => this.Set(value); }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,7 +10,6 @@ using Lottie;
 using CydaTra;
 using BetterDP;
 using DevKit;
-using DevKit.Functional;
 using CydaTra.Shared;
 using static CydaTra.Shared.StringConstants;
 using static CydaTra.Shared.VTConst;
@@ -19,6 +17,8 @@ using ValueTransformers;
 
 namespace CydaTra.Popover
 {
+    using System.Collections.ObjectModel;
+
     /// <summary>
     /// Holds one phone's state for the panel; each phone has its own notification list, progress
     /// and battery view.
@@ -29,7 +29,7 @@ namespace CydaTra.Popover
         {
             // Runs before any property is assigned, since every [DP] property below is backed by a
             // dependency property.
-            InitializeProperties();
+            this.InitializeProperties();
             DeviceUDID = device.udid();
             this.Device = device;
 
@@ -63,23 +63,23 @@ namespace CydaTra.Popover
         public iOSDevice Device { get; private set; }
 
         #region DP
-        [DP] public DeviceItem Item { get; set; }
-        [DP] public string Title { get; set; }
-        [DP] public string Subtitle { get; set; }
-        [DP] public string OperationMessage { get; set; }
-        [DP] public DateTimeToString DateFormatter { get; set; }
-        [DP] public ObservableCollection<DeviceNotificationItem> Notifications { get; set; }
-        [DP] public ICollectionView NotificationsCollection { get; set; }
-        [DP] public bool HasUnreadNotifications { get; set; }
-        [DP] public bool Loading { get; set; }
-        [DP] public Operation Operation { get; set; }
-        [DP] public bool OperationIsIndeterminate { get; set; }
-        [DP] public double Progress { get; set; }
-        [DP] public double ProgressMax { get; set; }
-        [DP] public double ProgressMin { get; set; }
-        [DP] public long SortIndex { get; set; }
-        [DP] public BatteryViewController BatteryViewController { get; set; }
-        [DP] public bool Dragging { get; set; }
+        [DP] public DeviceItem Item { get => this.Get<DeviceItem>(); set => this.Set(value); }
+        [DP] public string Title { get => this.Get<string>(); set => this.Set(value); }
+        [DP] public string Subtitle { get => this.Get<string>(); set => this.Set(value); }
+        [DP] public string OperationMessage { get => this.Get<string>(); set => this.Set(value); }
+        [DP] public DateTimeToString DateFormatter { get => this.Get<DateTimeToString>(); set => this.Set(value); }
+        [DP] public ObservableCollection<DeviceNotificationItem> Notifications { get => this.Get<ObservableCollection<DeviceNotificationItem>>(); set => this.Set(value); }
+        [DP] public ICollectionView NotificationsCollection { get => this.Get<ICollectionView>(); set => this.Set(value); }
+        [DP] public bool HasUnreadNotifications { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public bool Loading { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public Operation Operation { get => this.Get<Operation>(); set => this.Set(value); }
+        [DP] public bool OperationIsIndeterminate { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public double Progress { get => this.Get<double>(); set => this.Set(value); }
+        [DP] public double ProgressMax { get => this.Get<double>(); set => this.Set(value); }
+        [DP] public double ProgressMin { get => this.Get<double>(); set => this.Set(value); }
+        [DP] public long SortIndex { get => this.Get<long>(); set => this.Set(value); }
+        [DP] public BatteryViewController BatteryViewController { get => this.Get<BatteryViewController>(); set => this.Set(value); }
+        [DP] public bool Dragging { get => this.Get<bool>(); set => this.Set(value); }
         #endregion
     }
 }

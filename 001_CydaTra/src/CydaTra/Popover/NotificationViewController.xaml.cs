@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using System.CodeDom;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
@@ -19,6 +18,8 @@ using static CydaTra.Shared.VTConst;
 
 namespace CydaTra.Popover
 {
+    using System.Collections.ObjectModel;
+
     public partial class NotificationViewController : UserControl, IDisposable
     {
         /// <summary>
@@ -27,7 +28,7 @@ namespace CydaTra.Popover
         /// </summary>
         public NotificationViewController(ICollectionView collectionView, ObservableCollection<MiniDeviceItem> items)
         {
-            InitializeProperties();
+            this.InitializeProperties();
             InitializeComponent();
 
             NotificationsCollectionSource = collectionView;
@@ -73,10 +74,10 @@ namespace CydaTra.Popover
         }
 
         #region DP
-        [DP] public ObservableCollection<MiniDeviceItem> DeviceItems { get; set; }
-        [DP] public ICollectionView NotificationsCollectionSource { get; set; }
-        [DP] public ObservableCollection<DeviceNotificationItem> Notifications { get; set; }
-        [DP] public ICollectionView NotificationsCollection { get; set; }
+        [DP] public ObservableCollection<MiniDeviceItem> DeviceItems { get => this.Get<ObservableCollection<MiniDeviceItem>>(); set => this.Set(value); }
+        [DP] public ICollectionView NotificationsCollectionSource { get => this.Get<ICollectionView>(); set => this.Set(value); }
+        [DP] public ObservableCollection<DeviceNotificationItem> Notifications { get => this.Get<ObservableCollection<DeviceNotificationItem>>(); set => this.Set(value); }
+        [DP] public ICollectionView NotificationsCollection { get => this.Get<ICollectionView>(); set => this.Set(value); }
         #endregion
 
         #region IDisposable

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Reflection;
-using System.Collections.ObjectModel;
 using BetterDP;
 using System.Windows;
 using System.Windows.Data;
@@ -26,6 +25,8 @@ using LottieSharp;
 
 namespace CydaTra.Popover
 {
+	using System.Collections.ObjectModel;
+
 	public partial class PopoverContentViewController : Page
 	{
 		#region Private Properties
@@ -580,7 +581,7 @@ namespace CydaTra.Popover
 		/// the UI thread after the row is updated. The device queries run on a background task, and
 		/// only the assignments and the view Refresh run on the dispatcher.
 		/// </summary>
-		public void UpdateDeviceItemForDevice(iOSDevice device, Action? completion)
+		public void UpdateDeviceItemForDevice(iOSDevice device, Action? completion = null)
 		{
 			MiniDeviceItem? item = null;
 
@@ -751,8 +752,9 @@ namespace CydaTra.Popover
 
 			_AdjustTableViewHeight();
 
-			DetailViewCompletion?.Invoke();
+			var completion = DetailViewCompletion;
 			DetailViewCompletion = null;
+			completion?.Invoke();
 			(controller as DetailViewController)?.DidDisappear();
 		}
 
@@ -1003,6 +1005,20 @@ namespace CydaTra.Popover
 			var grid = sender as Grid;
 			if (grid != null)
 				ShowBackups(grid.DataContext as MiniDeviceItem);
+		}
+
+		/// <summary>
+		/// A right click on a row opens the menu of the toolkit's actions for its device.
+		/// </summary>
+		void GridMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			if ((sender as Grid)?.DataContext is MiniDeviceItem item && item.Item != null)
+			{
+				var menu = DeviceAction.Menu(item.Item);
+				menu.PlacementTarget = (Grid)sender;
+				menu.IsOpen = true;
+				e.Handled = true;
+			}
 		}
 
 		void GridDragEnter(object sender, System.Windows.DragEventArgs e)

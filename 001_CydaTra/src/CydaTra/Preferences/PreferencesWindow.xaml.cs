@@ -5,7 +5,7 @@ using ViewKit;
 
 namespace CydaTra.Preferences;
 
-public partial class PreferencesWindow : Window
+public partial class PreferencesWindow : System.Windows.Window
 {
 	public CydaTra.Shared.Application.StartupItem LoginItem { get; set; } = (System.Windows.Application.Current as CydaTra.Shared.Application)?.LoginItem;
 

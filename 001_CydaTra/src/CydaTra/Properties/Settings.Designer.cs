@@ -48,10 +48,10 @@ namespace CydaTra.Properties {
             } else if (e.SettingName == "forgetDevicesAndPairingRecordsOnQuit") {
                 global::NORSANEX.Config.Instance.forgetDevicesAndPairingRecordsOnQuit((bool)e.NewValue);
             }
-            Default.Save();
         }
         
         private void _PropertyChanged(object sender, global::System.ComponentModel.PropertyChangedEventArgs e) {
+            Default.Save();
         }
         
         private void _SettingsLoaded(object sender, global::System.Configuration.SettingsLoadedEventArgs e) {
@@ -250,6 +250,18 @@ namespace CydaTra.Properties {
             }
             set {
                 this["backupPromptNotificationOnTop"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string lastSavePath {
+            get {
+                return ((string)(this["lastSavePath"]));
+            }
+            set {
+                this["lastSavePath"] = value;
             }
         }
         

@@ -80,22 +80,23 @@ namespace CydaTra.Registration{
 
 			// The fallback entry has no limit, so MessageForItemCount on it always gives the paid
 			// feature message.
-			return new RegistrationDiscoverItem(ItemKind.Premium, "cydaTra", L10N.Localize("RegistrationWelcome_Title"), "cydaTra3");
+			return new RegistrationDiscoverItem(ItemKind.Premium, "cydaTra", "RegistrationWelcome_Title", "cydaTra3");
 		}
 
 		//============================================================================================================================
 		(string Name, int Max)? Limit{ get; set; }
-		[DP(DefaultValue = ItemKind.Free)] public ItemKind Kind{ get; set; }
-		[DP(DefaultValue = "")] public string Identifier{ get; set; }
-		[DP(DefaultValue = "")] public string Title{ get; set; }
-		[DP(DefaultValue = null)] public ImageSource Icon{ get; set; }
-		[DP(DefaultValue = null)] public string LimitText{ get; set; }
-		[DP(DefaultValue = 0ul)] public ulong Remaining{ get; set; }
+		[DP(DefaultValue = ItemKind.Free)] public ItemKind Kind{ get => this.Get<ItemKind>(); set => this.Set(value); }
+		[DP(DefaultValue = "")] public string Identifier{ get => this.Get<string>(); set => this.Set(value); }
+		[DP(DefaultValue = "")] public string Title{ get => this.Get<string>(); set => this.Set(value); }
+		[DP(DefaultValue = null)] public ImageSource Icon{ get => this.Get<ImageSource>(); set => this.Set(value); }
+		[DP(DefaultValue = null)] public string LimitText{ get => this.Get<string>(); set => this.Set(value); }
+		[DP(DefaultValue = 0ul)] public ulong Remaining{ get => this.Get<ulong>(); set => this.Set(value); }
 
 		//============================================================================================================================
 		public RegistrationDiscoverItem(ItemKind kind, string identifier, string label, string icon, (string Name, int Max)? limit = null) : this(kind, identifier, label, Image.ImageNamed(icon), limit){}
 		public RegistrationDiscoverItem(ItemKind kind, string identifier, string label, UISymbol icon, (string Name, int Max)? limit = null) : this(kind, identifier, label, icon.Image.Value, limit){}
 		public RegistrationDiscoverItem(ItemKind kind, string identifier, string label, ImageSource icon, (string Name, int Max)? limit = null){
+			this.InitializeProperties();
 			Kind = kind;
 			Identifier = identifier;
 			Title = L10N.Localize(label);

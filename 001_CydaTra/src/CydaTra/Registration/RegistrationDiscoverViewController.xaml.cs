@@ -7,6 +7,7 @@ namespace CydaTra.Registration{
 
 		//============================================================================================================================
 		public RegistrationDiscoverViewController(){
+			this.InitializeProperties();
 			// Collections are filled before InitializeComponent so the XAML bindings find them
 			// when first evaluated.
 			FreeCollection = new(RegistrationDiscoverItem.Free());
@@ -50,7 +51,7 @@ namespace CydaTra.Registration{
 		}
 
 		//============================================================================================================================
-		[DP(DefaultValue = null)] NORSANEX.ObservableCollection<RegistrationDiscoverItem> FreeCollection{ get; set; }
-		[DP(DefaultValue = null)] NORSANEX.ObservableCollection<RegistrationDiscoverItem> PremiumCollection{ get; set; }
+		[DP(DefaultValue = null)] NORSANEX.ObservableCollection<RegistrationDiscoverItem> FreeCollection{ get => this.Get<NORSANEX.ObservableCollection<RegistrationDiscoverItem>>(); set => this.Set(value); }
+		[DP(DefaultValue = null)] NORSANEX.ObservableCollection<RegistrationDiscoverItem> PremiumCollection{ get => this.Get<NORSANEX.ObservableCollection<RegistrationDiscoverItem>>(); set => this.Set(value); }
 	}
 }

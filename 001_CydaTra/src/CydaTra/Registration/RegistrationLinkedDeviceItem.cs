@@ -14,20 +14,20 @@ namespace CydaTra.Registration{
 	public class RegistrationLinkedDeviceItem : DependencyObject{
 
 		//============================================================================================================================
-		[DP] public string Title{ get; set; }
-		[DP] public string Subtitle{ get; set; }
-		[DP] public string CydaTraDeviceID{ get; set; }
-		[DP] public string Model{ get; set; }
-		[DP] public string OSVersion{ get; set; }
-		[DP] public string DeviceClass{ get; set; }
-		[DP] public ImageSource Icon{ get; set; }
-		[DP] public string UDID{ get; set; }
-		[DP] public string Name{ get; set; }
-		[DP] public string SerialNumber{ get; set; }
-		[DP] public DateTime? LastConnectionTime{ get; set; }
-		[DP] public DateTime? LastBackupTime{ get; set; }
-		[DP] public CFDictionary Info{ get; set; }
-		[DP] public DeviceItem DeviceItem{ get; set; }
+		[DP] public string Title{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public string Subtitle{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public string CydaTraDeviceID{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public string Model{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public string OSVersion{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public string DeviceClass{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public ImageSource Icon{ get => this.Get<ImageSource>(); set => this.Set(value); }
+		[DP] public string UDID{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public string Name{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public string SerialNumber{ get => this.Get<string>(); set => this.Set(value); }
+		[DP] public DateTime? LastConnectionTime{ get => this.Get<DateTime?>(); set => this.Set(value); }
+		[DP] public DateTime? LastBackupTime{ get => this.Get<DateTime?>(); set => this.Set(value); }
+		[DP] public CFDictionary Info{ get => this.Get<CFDictionary>(); set => this.Set(value); }
+		[DP] public DeviceItem DeviceItem{ get => this.Get<DeviceItem>(); set => this.Set(value); }
 
 		//============================================================================================================================
 		public static RegistrationLinkedDeviceItem FromDictionary(CFDictionary dictionary){
@@ -92,6 +92,6 @@ namespace CydaTra.Registration{
 		}
 
 		//============================================================================================================================
-		RegistrationLinkedDeviceItem(){}
+		RegistrationLinkedDeviceItem(){ this.InitializeProperties(); }
 	}
 }

@@ -134,6 +134,7 @@ namespace CydaTra.Shared
             // exist when the XAML binds to them.
             this.InitializeProperties();
             InitializeComponent();
+            _BatteryInfoListView.ItemsSource = _BatteryInfoCollection;
 
             // Runs before BatteryItems is created, so the first refresh never depends on the alert
             // choices.
@@ -165,7 +166,7 @@ namespace CydaTra.Shared
                 device = notification.Infos[DeviceManager.NotificationInfoKeyDevice].ConvertToType<Device>();
             }
             else if (notification.Sender != null) {
-                device = notification.Sender.ConvertToType<Device>();
+                device = (notification.Sender as CoreObject)?.ConvertToType<Device>();
             }
             else {
                 return;

@@ -17,16 +17,16 @@ namespace CydaTra.StartWindow
     /// <summary>
     /// Logique d'interaction pour StartWindow.xaml
     /// </summary>
-    public partial class StartWindow : Window
+    public partial class StartWindow : ViewKit.Window
     {
-        [DP] public string NextButtonLabel { get; set; }
-        [DP] public bool AllDevicesEnabled { get; set; }
-        [DP] public bool ConnectDevice { get; set; }
-        [DP] public bool ShowDeviceList { get; set; }
-        [DP] public System.Collections.ObjectModel.ObservableCollection<StartWindowItem> WelcomeItems { get; set; }
-        [DP] public System.ComponentModel.ICollectionView WelcomeItemsCollection { get; set; }
-        [DP] public NORSANEX.ObservableCollection<StartWindowDeviceItem> DeviceItems { get; set; }
-        [DP] public System.ComponentModel.ICollectionView DeviceItemsCollection { get; set; }
+        [DP] public string NextButtonLabel { get => this.Get<string>(); set => this.Set(value); }
+        [DP] public bool AllDevicesEnabled { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public bool ConnectDevice { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public bool ShowDeviceList { get => this.Get<bool>(); set => this.Set(value); }
+        [DP] public System.Collections.ObjectModel.ObservableCollection<StartWindowItem> WelcomeItems { get => this.Get<System.Collections.ObjectModel.ObservableCollection<StartWindowItem>>(); set => this.Set(value); }
+        [DP] public System.ComponentModel.ICollectionView WelcomeItemsCollection { get => this.Get<System.ComponentModel.ICollectionView>(); set => this.Set(value); }
+        [DP] public NORSANEX.ObservableCollection<StartWindowDeviceItem> DeviceItems { get => this.Get<NORSANEX.ObservableCollection<StartWindowDeviceItem>>(); set => this.Set(value); }
+        [DP] public System.ComponentModel.ICollectionView DeviceItemsCollection { get => this.Get<System.ComponentModel.ICollectionView>(); set => this.Set(value); }
 
         public Shared.Application.StartupItem LoginItem { get; set; } = (System.Windows.Application.Current as Shared.Application)?.LoginItem;
 

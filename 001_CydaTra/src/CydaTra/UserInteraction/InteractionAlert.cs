@@ -20,6 +20,7 @@ namespace CydaTra.UserInteraction
     {
         private readonly DialogBoxData Data;
         private readonly DialogBoxWindow Dialog;
+        private Action Answer;
         private static readonly object Lock = new object();
 
         public InteractionAlert(DialogBoxData data)
@@ -73,6 +74,7 @@ namespace CydaTra.UserInteraction
                     Data.promptTextSecondValue(Dialog.LoginBoxPassword);
                     break;
             }
+            Answer?.Invoke();
         }
 
         /// <summary>
@@ -177,9 +179,13 @@ namespace CydaTra.UserInteraction
             {
                 // A null result, such as a close without a button, reports button 0.
                 var selectedButton = (uint)(result.HasValue ? result.Value : 0);
-                data.clickedButton(selectedButton);
-                if (hasCheckbox)
-                    data.checkBoxValue(checkboxValue);
+                // Answered at the end of Show, once the entered texts are written back.
+                Answer = () =>
+                {
+                    if (hasCheckbox)
+                        data.checkBoxValue(checkboxValue);
+                    data.clickedButton(selectedButton);
+                };
             };
 
             DialogBoxWindow dialog;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using CydaTra.Views;
 
 namespace CydaTra.UserInteraction
 {

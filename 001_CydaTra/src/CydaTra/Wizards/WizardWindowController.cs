@@ -1,7 +1,5 @@
 using NORSANEX;
 using NORSANEX.Notifications;
-using CydaTra.App;
-using CydaTra.Common;
 using System;
 using Microsoft.Web.WebView2.Core;
 using System.Collections.Generic;
@@ -14,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using ValueTransformers;
 using System.Runtime.CompilerServices;
-using DevKit.Extensions;
 
 namespace CydaTra.Wizards
 {
@@ -901,7 +898,7 @@ namespace CydaTra.Wizards
                 return;
             }
 
-            // The first menu entry is disabled each time the menu opens.
+            // The first menu entry is enabled only for a device (not a computer, server, simulator or backup).
             entermenu.IsEnabled = false;
 
             if (iOSDevice is null)
@@ -909,7 +906,7 @@ namespace CydaTra.Wizards
                 return;
             }
 
-            iOSDevice.kind();
+            entermenu.IsEnabled = iOSDevice.kind() == Device.Kind.Device_Unknown;
         }
     }
 }

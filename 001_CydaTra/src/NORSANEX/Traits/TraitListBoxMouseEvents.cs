@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using Functional;
 using NORSANEX.CSharp.Windows.Controls;
 using NORSANEX.CSharp.Windows.Documents;
 using NORSANEX.Events;
@@ -1035,7 +1036,7 @@ namespace NORSANEX.Traits
 			=> source
 				.GetTraitBag<ListBoxMouseEventsTraitBag>(_ListBoxMouseEventsTrait)
 				.TryEnterEditMode(listBox, listBoxItem, textBlock);
-		public static void TryEnterEditMode<T>(
+		public static bool TryEnterEditMode<T>(
 			this T source,
 			ListBoxItem listBoxItem,
 			TextBlock textBlock)

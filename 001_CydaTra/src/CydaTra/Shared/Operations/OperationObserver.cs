@@ -4,6 +4,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using NORSANEX;
+using NORSANEX.Notifications;
+using Notifications = NORSANEX.Notifications;
 using Functional;
 using CydaTra.Helpers;
 

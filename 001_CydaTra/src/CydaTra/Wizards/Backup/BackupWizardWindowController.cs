@@ -45,7 +45,7 @@ namespace CydaTra.Wizards.Backup
             // The options page is added only when the wizard is required; ForceWizard on a device
             // that does not need it shows the progress page alone.
             if (needsToRunAsWizard)
-                AddController(new Wizards.OptionsWizardViewController(L10N.Localize("Backup_UserAction"), DeviceSettingsViewController.Kind.Backup));
+                AddController(new OptionsWizardViewController(L10N.Localize("Backup_UserAction"), DeviceSettingsViewController.Kind.Backup));
 
 			AddController(new BackupWizardProgressViewController(VersionedBackupInfo.VersionedBackupReason.Manual));
 		}

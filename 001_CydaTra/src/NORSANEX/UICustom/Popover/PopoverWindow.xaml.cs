@@ -134,14 +134,14 @@ namespace NORSANEX.UICustom.Popover
                 {
                     // With the arrow on top, the popover sits below the element. If it would reach
                     // the bottom of the screen, it flips so it sits above.
-                    if (relativeElementTopLeft.Y + _RelativeElement.ActualHeight + ActualHeight >= screen.Bounds.Height)
+                    if (relativeElementTopLeft.Y + _RelativeElement.ActualHeight + ActualHeight >= screen.Bounds.Bottom)
                     {
                         VerticalArrowStyle = VerticalArrowPosition.Bottom;
                     }
                 }
                 else
                 {
-                    if (relativeElementTopLeft.Y - ActualHeight <= 0)
+                    if (relativeElementTopLeft.Y - ActualHeight <= screen.Bounds.Top)
                     {
                         VerticalArrowStyle = VerticalArrowPosition.Top;
                     }
@@ -150,7 +150,7 @@ namespace NORSANEX.UICustom.Popover
 
             if (HorizontalArrowStyle == HorizontalArrowPosition.Left)
             {
-                if (relativeElementTopLeft.X + _RelativeElement.ActualWidth / 2 + ActualWidth >= screen.Bounds.Width)
+                if (relativeElementTopLeft.X + _RelativeElement.ActualWidth / 2 + ActualWidth >= screen.Bounds.Right)
                 {
                     HorizontalArrowStyle = HorizontalArrowPosition.Right;
                 }
@@ -159,19 +159,19 @@ namespace NORSANEX.UICustom.Popover
             {
                 // Both checks run. If the popover is too wide on both sides, the last check wins
                 // and it becomes Left.
-                if (relativeElementTopLeft.X + _RelativeElement.ActualWidth / 2 + ActualWidth / 2 >= screen.Bounds.Width)
+                if (relativeElementTopLeft.X + _RelativeElement.ActualWidth / 2 + ActualWidth / 2 >= screen.Bounds.Right)
                 {
                     HorizontalArrowStyle = HorizontalArrowPosition.Right;
                 }
 
-                if (relativeElementTopLeft.X - _RelativeElement.ActualWidth / 2 - ActualWidth / 2 <= 0)
+                if (relativeElementTopLeft.X + _RelativeElement.ActualWidth / 2 - ActualWidth / 2 <= screen.Bounds.Left)
                 {
                     HorizontalArrowStyle = HorizontalArrowPosition.Left;
                 }
             }
             else if (HorizontalArrowStyle == HorizontalArrowPosition.Right)
             {
-                if (relativeElementTopLeft.X - _RelativeElement.ActualWidth / 2 - ActualWidth <= 0)
+                if (relativeElementTopLeft.X + _RelativeElement.ActualWidth / 2 - ActualWidth <= screen.Bounds.Left)
                 {
                     HorizontalArrowStyle = HorizontalArrowPosition.Left;
                 }
@@ -242,7 +242,7 @@ namespace NORSANEX.UICustom.Popover
         /// </summary>
         private void _PopoverWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (sender == this) { return; }
+            if (e.OriginalSource == this) { return; }
 
             Deactivated -= _Window_OnDeactivated;
             Close();

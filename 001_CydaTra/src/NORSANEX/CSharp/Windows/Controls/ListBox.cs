@@ -27,7 +27,7 @@ namespace NORSANEX.CSharp.Windows.Controls
         /// The trait proxy is created before anything else so that the trait getters and setters
         /// below always have a proxy to read and write.
         /// </summary>
-        public ListBox() { _TraitProxy = new TraitProxy<ListBox>(this); }
+        public ListBox() { _TraitProxy = new TraitProxy<ListBox>(this); ListStyles.Apply(this, "ListBoxStyle"); }
         public object GetTraitProxy() { return _TraitProxy; }
 
         protected TraitListBoxMouseEvents.ListBoxMouseEventsTraitBag _TraitListBoxMouseEventsTraitBag { get; set; }

@@ -24,7 +24,7 @@ namespace NORSANEX.CSharp.Windows.Controls
         #region Interfaces
 
         private TraitProxy<ListView> _TraitProxy;
-        public ListView() { _TraitProxy = new TraitProxy<ListView>(this); }
+        public ListView() { _TraitProxy = new TraitProxy<ListView>(this); ListStyles.Apply(this, "ListViewStyle"); }
         public object GetTraitProxy() { return _TraitProxy; }
 
         protected TraitListBoxMouseEvents.ListBoxMouseEventsTraitBag _TraitListBoxMouseEventsTraitBag { get; set; }
@@ -140,13 +140,6 @@ namespace NORSANEX.CSharp.Windows.Controls
             if ((startIndex < 0 || startIndex >= itemsCount) || (endIndex < 0 || endIndex >= itemsCount))
             {
                 Debug.Log("startIndex and endIndex must both be in the range of the items in the list: (0-" + (itemsCount - 1) + ")");
-                return;
-            }
-
-            // When start equals end, the method returns after the selection has been cleared, so
-            // nothing is selected.
-            if (startIndex == endIndex)
-            {
                 return;
             }
 

@@ -1,0 +1,52 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+
+namespace CydaTra.Wizards.Reinstall
+{
+    /// <summary>
+    /// The toolkit's "installScreen": the user picks the system file (.ipsw) to install on the
+    /// device; the choice goes to the wizard's UserInfo under "InstallSystemPath", and Next stays
+    /// off until a file is chosen.
+    /// </summary>
+    public class ReinstallWizardChooseSystemViewController : WizardWindowScreenDataController
+    {
+        readonly TextBlock _Path = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 12, 0, 0) };
+
+        public ReinstallWizardChooseSystemViewController()
+        {
+            Title = L10N.Localize("InstalliOS_Label");
+            var choose = new Button { Content = L10N.Localize("Choose_UserAction"), HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 90 };
+            choose.Click += (o, e) => Choose();
+            var panel = new StackPanel { Margin = new Thickness(24) };
+            panel.Children.Add(new TextBlock { Text = Title, FontSize = 18, Margin = new Thickness(0, 0, 0, 12) });
+            panel.Children.Add(choose);
+            panel.Children.Add(_Path);
+            Content = panel;
+        }
+
+        string SystemPath => Wizard?.UserInfo?.TryGetValue("InstallSystemPath", out var path) == true ? path as string : null;
+
+        public override void DidBecomeActive()
+        {
+            base.DidBecomeActive();
+            Update();
+        }
+
+        void Update()
+        {
+            _Path.Text = SystemPath ?? "";
+            if (Wizard != null)
+                Wizard.RightButtonEnabled = SystemPath != null;
+        }
+
+        void Choose()
+        {
+            var dialog = new OpenFileDialog { Filter = "IPSW (*.ipsw)|*.ipsw" };
+            if (dialog.ShowDialog(Window.GetWindow(this)) != true || Wizard == null)
+                return;
+            Wizard.UserInfo["InstallSystemPath"] = dialog.FileName;
+            Update();
+        }
+    }
+}
