@@ -120,8 +120,14 @@ namespace CydaTra {
          }
       }
 
+      /// <summary>
+      /// The data itself is shown by the full application, opened at this device and dataset.
+      /// </summary>
       private void ShowDataset(Dataset dataset)
       {
+         if(Item.Device is NORSANEX.iOSDevice device) {
+            CydaTra.Helpers.IPC.SendMessageTocydaTra(new CydaTra.Helpers.IPC.Messenger.MessageDictionary { { "DeviceUID", device.uid() }, { "Dataset", dataset.Identifier } }, true);
+         }
       }
 
       protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)

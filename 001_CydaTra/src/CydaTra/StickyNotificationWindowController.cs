@@ -38,8 +38,8 @@ namespace CydaTra
 
                 // Pins the window to the bottom-right of the work area, inset by 15 on each side,
                 // e.g. a 1920-wide area and 300-wide window gives Left = 1605.
-                Left = desktopWorkingArea.Width - Width;
-                Top = desktopWorkingArea.Height - Height;
+                Left = desktopWorkingArea.Right - Width;
+                Top = desktopWorkingArea.Bottom - Height;
 
                 Left -= borderWidth;
                 Top -= borderWidth;

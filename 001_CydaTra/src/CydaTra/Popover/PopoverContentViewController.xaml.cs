@@ -1008,9 +1008,10 @@ namespace CydaTra.Popover
 		}
 
 		/// <summary>
-		/// A right click on a row opens the menu of the toolkit's actions for its device.
+		/// A right click on a row opens the menu of the toolkit's actions for its device (and,
+		/// being handled, does not open the row's backups).
 		/// </summary>
-		void GridMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+		void GridPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			if ((sender as Grid)?.DataContext is MiniDeviceItem item && item.Item != null)
 			{

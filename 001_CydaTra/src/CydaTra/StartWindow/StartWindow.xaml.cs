@@ -197,7 +197,7 @@ namespace CydaTra.StartWindow
 
         private void _ShowOptions(object sender, RoutedEventArgs e)
         {
-            if (!(sender is Button button))
+            if (!(sender is System.Windows.Controls.Button button))
                 return;
             if (!(button.Tag is StartWindowDeviceItem deviceItem))
                 return;
