@@ -36,8 +36,10 @@ namespace LottieSharp
 
         public void Start(TimeSpan duration, int repeatCount)
         {
-            _LoopsLeft = repeatCount < 0 ? -1 : repeatCount + 1;
-            _Timer.Interval = duration > TimeSpan.Zero ? duration : TimeSpan.FromMilliseconds(1);
+            // An animation without length ends at once, whatever its repeat count.
+            bool empty = duration <= TimeSpan.Zero;
+            _LoopsLeft = empty ? 1 : repeatCount < 0 ? -1 : repeatCount + 1;
+            _Timer.Interval = empty ? TimeSpan.FromMilliseconds(1) : duration;
             _Timer.Start();
         }
 
@@ -62,6 +64,7 @@ namespace LottieSharp.WPF
         public LottieAnimationView()
         {
             _Clock.Completed += (o, e) => AnimationCompleted?.Invoke(this, EventArgs.Empty);
+            Unloaded += (o, e) => _Clock.Stop();
         }
 
         /// <summary>Raised when the animation has played all its loops.</summary>
