@@ -179,6 +179,8 @@ namespace CydaTra
             }
 
             UpdateCurrentBackupLocation();
+            UpdateSaveDiscardButtons();
+            UpdateInfoViewText();
         }
 
         private void UpdateCurrentBackupLocation()

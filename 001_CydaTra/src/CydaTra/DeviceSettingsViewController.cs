@@ -215,7 +215,9 @@ namespace CydaTra
                     savable.Save();
                     Refresh();
                     break;
-                case 0:
+                case 1:
+                    break;
+                default:
                     return false;
             }
 

@@ -540,6 +540,10 @@ namespace CydaTra
 					Wizard = wizard;
 				}
 			}
+			else if (data.screenName() == "buyScreen")
+			{
+				CydaTra.Registration.RegistrationWindowController.Shared.ShowDiscoverScreen();
+			}
 			else
 			{
 				Console.WriteLine("Warning - unhandled screen data: " + data);

@@ -177,6 +177,8 @@ namespace NORSANEX.UICustom.Popover
                 }
             }
 
+            UpdateLayout();
+
             FrameworkElement arrow;
             Point relativeElementArrowTopLeft;
 
