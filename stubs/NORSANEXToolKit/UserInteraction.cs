@@ -186,6 +186,14 @@ namespace NORSANEX
         public bool showImmediately() => ShowImmediately;
 
         public override string ToString() => "ScreenData " + ScreenName + " (" + (Device?.uid() ?? "no device") + ", " + Scheme + ")";
+
+        /// <summary>
+        /// Asks the user interface to show a screen; the screen data is the notification's sender.
+        /// </summary>
+        internal static void Post(Device device, string screenName, string scheme, bool showImmediately)
+        {
+            ToolKitThread.Post(NotificationUserInteraction, new ScreenData(device, screenName, scheme, showImmediately));
+        }
     }
 
     public class HintData : CoreObject
@@ -260,7 +268,7 @@ namespace NORSANEX
 
         public string title() => Separator ? "" : LocalizationManager.Text(Key);
         public string subtitle() => Separator ? "" : LocalizationManager.Text(Key.Replace("_UserAction", "_Info"));
-        public string iconName() => Icon.Length > 0 ? Icon + "_Template" : "";
+        public string iconName() => Icon.Length > 0 ? Icon + "_Stroke_Template" : "";
         public string colorIconName() => Icon.Length > 0 ? Icon + "_Color" : "";
         public bool isQuickAction() => Quick;
         public bool isAllowedOnMultipleDevices() => Multiple;

@@ -41,10 +41,11 @@ namespace CydaTra
 
         static readonly List<Registration> Registrations = new List<Registration>();
         static GenericObserver Observer;
+        static readonly Dictionary<string, string> BackupRootPaths = new Dictionary<string, string>();
 
         /// <summary>
-        /// A device's refreshed infos include its backup location, so views listing backup
-        /// locations are told to reload.
+        /// A device's refreshed infos include its backup location: when that location changed,
+        /// views listing backup locations are told to reload.
         /// </summary>
         public static void StartObserving()
         {
@@ -52,9 +53,20 @@ namespace CydaTra
                 return;
             Observer = new GenericObserver(n =>
             {
-                if (n.Infos.TryGetValue(DeviceManager.NotificationInfoKeyDevice, out var value) && value.ConvertToType<Device>() is Device device)
+                if (n.Infos.TryGetValue(DeviceManager.NotificationInfoKeyDevice, out var value) && value.ConvertToType<Device>() is Device device && BackupRootPathChanged(device))
                     Post(BackupLocationsRefreshed, DeviceItemProvider.Shared.ItemForDevice(device), n.Sender);
             }, Device.NotificationDeviceInfosRefresh);
+        }
+
+        static bool BackupRootPathChanged(Device device)
+        {
+            var path = device.ConvertToType<iOSDevice>()?.backupRootPath();
+            lock (BackupRootPaths)
+            {
+                var known = BackupRootPaths.TryGetValue(device.uid(), out var last);
+                BackupRootPaths[device.uid()] = path;
+                return known && last != path;
+            }
         }
 
         public static void Register(string name, object owner, Dispatcher dispatcher, Action<UINotification, DeviceItem> handler)
