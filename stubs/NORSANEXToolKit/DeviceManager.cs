@@ -59,6 +59,11 @@ namespace NORSANEX
                         device.Reachability = Enum.TryParse(element.GetAttribute("reachability"), out Device.ReachabilityStatus reachability) ? reachability : Device.ReachabilityStatus.VPN;
                     }
                     ToolKitThread.Post(NotificationDeviceAvailable, device, device.DeviceInfos());
+                    // An unpaired device asks the user to trust this computer on it.
+                    if (TypeHelper.isiOSPairingDevice(device))
+                    {
+                        ScreenData.Post(device, "genericScreen", "TrustComputer", true);
+                    }
                 });
             }
         }

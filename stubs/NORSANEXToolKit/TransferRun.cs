@@ -1,33 +1,86 @@
-// Stand-in for the NORSANEX device toolkit: restoring a backup onto a device and copying files to
-// a device. Both are paid features and this stand-in holds no licence, so the trial refuses them.
+// Stand-in for the NORSANEX device toolkit: restoring a backup onto a device (a paid feature,
+// refused in the trial) and copying files to a device (free), run in steps on a timer like a backup.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 
 namespace NORSANEX
 {
     public static class DeviceTransfers
     {
         /// <summary>
-        /// Restoring a backup is a paid feature: the trial refuses it at once and asks the program
-        /// to show its buy screen.
+        /// Restoring a backup is a paid feature and this stand-in holds no licence: the trial
+        /// refuses it at once and asks the program to show its buy screen.
         /// </summary>
         public static SafePointer<Operation> restore(this iOSDevice device, VersionedBackupInfo backup)
-            => Refused(device, "Restore", LegacyOperation.Type.Restore, "RestoreABackup_UserAction");
-
-        /// <summary>
-        /// Copying files to the device is a paid feature: refused in the trial like a restore.
-        /// </summary>
-        public static SafePointer<Operation> transferFiles(this iOSDevice device, List<string> paths)
-            => Refused(device, "Transfer", LegacyOperation.Type.Transfer, "TransferToDevice_UserAction");
-
-        static SafePointer<Operation> Refused(iOSDevice device, string kind, LegacyOperation.Type type, string titleKey)
         {
             var operation = Operation.Create(device.uid(), o =>
             {
-                ToolKitThread.Post(ScreenData.NotificationUserInteraction, new ScreenData(device, "buyScreen", kind, true));
-                o.Finish(LocalizationManager.Text(kind + "Failed_Label", new Dictionary<string, string> { ["devicename"] = device.displayName() }), false);
+                ToolKitThread.Post(ScreenData.NotificationUserInteraction, new ScreenData(device, "buyScreen", "Restore", true));
+                o.Finish(LocalizationManager.Text("RestoreFailed_Label", new Dictionary<string, string> { ["devicename"] = device.displayName() }), false);
             });
-            operation.S.Bridge = new LegacyOperation(device.uid(), type) { Title = LocalizationManager.Text(titleKey) };
+            operation.S.Bridge = new LegacyOperation(device.uid(), LegacyOperation.Type.Restore) { Title = LocalizationManager.Text("RestoreABackup_UserAction") };
             return new SafePointer<Operation>(operation);
+        }
+
+        /// <summary>
+        /// Copies the files to the device (quick transfer is free in the trial); it fails when one
+        /// of them cannot be read.
+        /// </summary>
+        public static SafePointer<Operation> transferFiles(this iOSDevice device, List<string> paths)
+        {
+            var files = paths?.ToList() ?? new List<string>();
+            var operation = Operation.Create(device.uid(), null);
+            operation.S.Work = o => TransferRun.Start(o, device, "Transfer", () => files.Count > 0 && files.All(File.Exists),
+                () => files.ForEach(f => o.S.Files.Add(Path.GetFileName(f))));
+            operation.S.Bridge = new LegacyOperation(device.uid(), LegacyOperation.Type.Transfer) { Title = LocalizationManager.Text("TransferToDevice_UserAction") };
+            return new SafePointer<Operation>(operation);
+        }
+    }
+
+    static class TransferRun
+    {
+        const int Steps = 12;
+        const int StepMilliseconds = 250;
+        static readonly HashSet<Timer> Running = new HashSet<Timer>();
+
+        /// <summary>
+        /// Progress in steps to 100 %, then success() decides between "kindFinished_Label" and
+        /// "kindFailed_Label"; an unreachable device or a cancel ends it early.
+        /// </summary>
+        public static void Start(Operation operation, iOSDevice device, string kind, Func<bool> success, Action done)
+        {
+            var variables = new Dictionary<string, string> { ["devicename"] = device.displayName() };
+            int step = 0;
+            Timer timer = null;
+            timer = new Timer(_ => ToolKitThread.Run(() =>
+            {
+                step++;
+                bool cancelled = operation.IsCancelled || device.Reachability == Device.ReachabilityStatus.Unreachable;
+                if (!cancelled && step < Steps)
+                {
+                    operation.Update(LocalizationManager.Text(kind + "InProgress_Label", variables), false, (double)step / Steps);
+                    return;
+                }
+                lock (Running)
+                {
+                    Running.Remove(timer);
+                }
+                timer.Dispose();
+                bool succeeded = !cancelled && success();
+                if (succeeded)
+                {
+                    done();
+                }
+                operation.Finish(LocalizationManager.Text(kind + (succeeded ? "Finished_Label" : "Failed_Label"), variables), succeeded);
+            }), null, Timeout.Infinite, Timeout.Infinite);
+            lock (Running)
+            {
+                Running.Add(timer);
+            }
+            timer.Change(StepMilliseconds, StepMilliseconds);
         }
     }
 }
