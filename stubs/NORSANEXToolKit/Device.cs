@@ -120,7 +120,10 @@ namespace NORSANEX
             return new SafePointer<Operation>(Operation.Backup(this, path.Length > 0 ? path : BackupRootPath, reason));
         }
 
-        public void refreshBackupVersionsASync() => BackupVersioningManager.PostDidUpdate(this);
+        /// <summary>
+        /// Answers a moment later, once the backup location is scanned.
+        /// </summary>
+        public void refreshBackupVersionsASync() => ToolKitThread.After(500, () => BackupVersioningManager.PostDidUpdate(this));
 
         public void deleteBackup()
         {
@@ -211,8 +214,7 @@ namespace NORSANEX
                     return;
                 }
                 BackupPassword = password;
-                PostInfosRefresh();
-            });
+            }, PostInfosRefresh);
         }
 
         public void removeBackupPasswordASync()
@@ -225,8 +227,7 @@ namespace NORSANEX
                     return;
                 }
                 BackupPassword = "";
-                PostInfosRefresh();
-            });
+            }, PostInfosRefresh);
         }
 
         // Device state
@@ -335,7 +336,7 @@ namespace NORSANEX
                 }
                 line = SyslogSample[SyslogLine++ % SyslogSample.Count];
             }
-            var message = DateTime.Now.ToString("MMM dd HH:mm:ss") + " " + Name + " " + line;
+            var message = DateTime.Now.ToString("MMM dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " " + Name + " " + line + "\n";
             ToolKitThread.Post(NotificationSyslogNewMessageAvailable, this, new NotificationInfos { [NotificationInfoKeySyslogMessage] = new StringObject(message) });
         }
     }

@@ -48,7 +48,7 @@ namespace NORSANEX
 
     /// <summary>
     /// A dialog box the toolkit needs answered; the user interface writes the answers back and
-    /// calls clickedButton. Button 1 confirms.
+    /// calls clickedButton. Button 1 confirms; onAnswered then runs whichever button was clicked.
     /// </summary>
     public class DialogBoxData : CoreObject
     {
@@ -64,6 +64,7 @@ namespace NORSANEX
         readonly string Title, Message;
         readonly Dictionary<uint, string> Buttons;
         readonly Action<DialogBoxData> OnConfirm;
+        Action OnAnswered;
         string Value = "", SecondValue = "", ThirdValue = "";
         bool CheckBox;
         bool Answered, Delivered;
@@ -125,16 +126,20 @@ namespace NORSANEX
 
         void Apply()
         {
-            if (Clicked == 1)
+            ToolKitThread.Run(() =>
             {
-                ToolKitThread.Run(() => OnConfirm?.Invoke(this));
-            }
+                if (Clicked == 1)
+                {
+                    OnConfirm?.Invoke(this);
+                }
+                OnAnswered?.Invoke();
+            });
         }
 
         /// <summary>
         /// Posted from a thread of its own, which waits while a modal dialog is shown.
         /// </summary>
-        internal static DialogBoxData Post(Device device, Kind kind, string titleKey, string messageKey, string confirmKey, Action<DialogBoxData> onConfirm)
+        internal static DialogBoxData Post(Device device, Kind kind, string titleKey, string messageKey, string confirmKey, Action<DialogBoxData> onConfirm, Action onAnswered = null)
         {
             var variables = new Dictionary<string, string> { ["devicename"] = device.displayName() };
             var buttons = new Dictionary<uint, string> { [1] = LocalizationManager.Text(confirmKey) };
@@ -142,7 +147,7 @@ namespace NORSANEX
             {
                 buttons[0] = LocalizationManager.Text("Cancel_UserAction");
             }
-            var data = new DialogBoxData(device, kind, LocalizationManager.Text(titleKey, variables), LocalizationManager.Text(messageKey, variables), buttons, onConfirm);
+            var data = new DialogBoxData(device, kind, LocalizationManager.Text(titleKey, variables), LocalizationManager.Text(messageKey, variables), buttons, onConfirm) { OnAnswered = onAnswered };
             new Thread(() =>
             {
                 Observer.Post(NotificationUserInteraction, device, new NotificationInfos
