@@ -19,9 +19,8 @@ namespace DevKit.AppCenter
 
         public TrackingOptions TrackingMode { get; private set; } = TrackingOptions.Disabled;
 
-        /// <summary>The installation id and app secret given to Setup; null before it.</summary>
+        /// <summary>The installation id given to Setup; null before it.</summary>
         public string InstallationID { get; private set; }
-        public string AppSecret { get; private set; }
 
         /// <summary>The local record of the events.</summary>
         public string LogFile { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrivaZa", "cydaTra", "analytics.log");
@@ -34,7 +33,6 @@ namespace DevKit.AppCenter
         public void Setup(string installationID, string appSecret)
         {
             InstallationID = installationID;
-            AppSecret = appSecret;
         }
 
         internal void Record(string name, IDictionary<string, string> properties)

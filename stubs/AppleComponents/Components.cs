@@ -2,7 +2,6 @@
 // program's checks and the service restart run without Apple's software.
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace AppleComponents
 {
@@ -15,16 +14,14 @@ namespace AppleComponents
     }
 
     /// <summary>
-    /// What an installed component reports: its folder and version.
+    /// What an installed component reports: its version.
     /// </summary>
     public class ComponentInfo
     {
-        public string InstallDirectory { get; }
         public Version Version { get; }
 
-        public ComponentInfo(string installDirectory, Version version)
+        public ComponentInfo(Version version)
         {
-            InstallDirectory = installDirectory;
             Version = version;
         }
     }
@@ -44,10 +41,7 @@ namespace AppleComponents
         /// </summary>
         public static ComponentInfo Find(Component component)
         {
-            if (!Installed.TryGetValue(component, out var version))
-                return null;
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Apple", component.ToString());
-            return new ComponentInfo(folder, version);
+            return Installed.TryGetValue(component, out var version) ? new ComponentInfo(version) : null;
         }
     }
 
@@ -56,17 +50,10 @@ namespace AppleComponents
     /// </summary>
     public static class MobileDeviceService
     {
-        public static bool Running { get; private set; } = true;
-
-        public static DateTime LastStart { get; private set; } = DateTime.Now;
-
         public static void Restart()
         {
             if (Installation.Find(Component.MobileDeviceSupport) == null)
                 throw new InvalidOperationException("The mobile device service is not installed.");
-            Running = false;
-            LastStart = DateTime.Now;
-            Running = true;
         }
     }
 }

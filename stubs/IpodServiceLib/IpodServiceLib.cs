@@ -1,6 +1,6 @@
 // Stand-in for the interop types of Apple's iPod Service: the interfaces the program calls on the
-// COM server. The server itself is created at run time from its CLSID; on a machine without it the
-// creation fails and the program goes on without disk-mode iPods.
+// COM server. The server itself is created at run time from its CLSID; where that fails the program
+// uses MountedIpodService instead.
 namespace IpodServiceLib
 {
     public enum EFormatState

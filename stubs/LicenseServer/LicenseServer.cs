@@ -2,12 +2,6 @@
 // purchase as unpaid, so the program stays in its trial: nothing is ever unlocked.
 namespace LicenseServer
 {
-    public enum ActivationStatus
-    {
-        Activated,
-        Refused
-    }
-
     public enum PaymentStatus
     {
         Paid,
@@ -16,13 +10,10 @@ namespace LicenseServer
 
     public class ActivationAnswer
     {
-        public ActivationAnswer(ActivationStatus status, string message)
+        public ActivationAnswer(string message)
         {
-            Status = status;
             Message = message;
         }
-
-        public ActivationStatus Status { get; }
 
         /// <summary>The server's own explanation, shown to the user as it is.</summary>
         public string Message { get; }
@@ -32,7 +23,7 @@ namespace LicenseServer
     {
         /// <summary>Asks the server to activate a licence key on this computer.</summary>
         public static ActivationAnswer Activate(string licenseKey, string computerID)
-            => new ActivationAnswer(ActivationStatus.Refused, "This licence key was not accepted.");
+            => new ActivationAnswer("This licence key was not accepted.");
     }
 
     public static class StoreService

@@ -18,8 +18,6 @@ namespace LottieSharp
 
         public event EventHandler Completed;
 
-        public bool IsRunning => _Timer.IsEnabled;
-
         public AnimationClock()
         {
             _Timer.Tick += (o, e) =>
@@ -51,8 +49,7 @@ namespace LottieSharp.WPF
 {
     public enum RepeatMode
     {
-        Restart,
-        Reverse
+        Restart
     }
 
     public class LottieAnimationView : FrameworkElement
@@ -86,11 +83,7 @@ namespace LottieSharp.WPF
         /// <summary>Loops played after the first one; -1 plays forever.</summary>
         public int RepeatCount { get; set; }
 
-        public bool IsPlaying => _Clock.IsRunning;
-
         public void PlayAnimation() => _Clock.Start(_Composition?.Duration ?? TimeSpan.Zero, RepeatCount);
-
-        public void StopAnimation() => _Clock.Stop();
 
         protected override Size MeasureOverride(Size availableSize)
             => _Composition == null ? new Size() : new Size(Math.Min(_Composition.Width, availableSize.Width), Math.Min(_Composition.Height, availableSize.Height));

@@ -19,7 +19,7 @@ namespace NORSANEX
     public class Device : CoreObject
     {
         public enum Type { Undefined, iOS, TypeIOS = iOS, iOSBackup }
-        public enum Kind { Unknown, Device_Unknown = Unknown, MobileBackup, Computer, Server, Simulator }
+        public enum Kind { Unknown, Device_Unknown, MobileBackup, Computer, Server, Simulator }
         public enum State { Device_Unpaired, Device_Paired }
         public enum Status { Disconnected, Connected, USB }
         public enum ReachabilityStatus { ReachabilityStatusInitialising, Unreachable, VPN, Remote }
@@ -231,7 +231,13 @@ namespace NORSANEX
         }
 
         // Device state
-        public void refreshDeviceInfosASync(bool full = true, bool notify = true) => PostInfosRefresh();
+        public void refreshDeviceInfosASync(bool full = true, bool notify = true)
+        {
+            if (notify)
+            {
+                PostInfosRefresh();
+            }
+        }
 
         /// <summary>
         /// Reads the device again every 10 seconds: the battery charges or drains by one percent,
@@ -278,7 +284,14 @@ namespace NORSANEX
 
         public void restartASync() => BecomeUnreachable(8000);
 
-        public void enterInRecoveryModeASync() => BecomeUnreachable(0);
+        /// <summary>
+        /// The device stops answering and the toolkit asks for the system to install on it.
+        /// </summary>
+        public void enterInRecoveryModeASync()
+        {
+            BecomeUnreachable(0);
+            ScreenData.Post(this, "installScreen", "InstallIPSW", true);
+        }
 
         /// <summary>
         /// The device stops answering; a restart brings it back after the given delay.

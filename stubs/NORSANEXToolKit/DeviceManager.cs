@@ -86,7 +86,7 @@ namespace NORSANEX
             device.SerialNumber = text("serialNumber");
             device.GroupName = text("group");
             device.DeviceType = isBackup ? Device.Type.iOSBackup : Device.Type.iOS;
-            device.DeviceKind = isBackup ? Device.Kind.MobileBackup : Device.Kind.Unknown;
+            device.DeviceKind = isBackup ? Device.Kind.MobileBackup : Device.Kind.Device_Unknown;
             device.DeviceState = text("paired") == "false" ? Device.State.Device_Unpaired : Device.State.Device_Paired;
             device.DeviceStatus = isBackup ? Device.Status.Disconnected : Device.Status.Connected;
             device.Reachability = isBackup ? Device.ReachabilityStatus.Unreachable : Device.ReachabilityStatus.ReachabilityStatusInitialising;

@@ -258,7 +258,7 @@ namespace NORSANEX
     public class LegacyOperation : CoreObject
     {
         public enum Type { None, Backup, Restore, Transfer }
-        public enum Status { Waiting, Running, Finished, Cancelled }
+        public enum Status { Running, Finished, Cancelled }
 
         public static string NotificationOperationStarted = "NORSANEXNotificationOperationStarted";
         public static string NotificationOperationEnded = "NORSANEXNotificationOperationEnded";

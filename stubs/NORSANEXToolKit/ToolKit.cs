@@ -2,8 +2,6 @@
 // small helpers.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -56,11 +54,6 @@ namespace NORSANEX
             }
             return unit == 0 ? bytes + " " + units[0] : value.ToString("0.#", CultureInfo.CurrentCulture) + " " + units[unit];
         }
-    }
-
-    public static class DateTimeExtension
-    {
-        public static DateTime FromUnixTimestamp(this long timestamp) => DateTimeOffset.FromUnixTimeSeconds(timestamp).LocalDateTime;
     }
 
     /// <summary>
@@ -244,39 +237,6 @@ namespace NORSANEX
                 text = text.Replace("{" + variable.Key + "}", variable.Value);
             }
             return text;
-        }
-    }
-
-    public static class ImageHelper
-    {
-        /// <summary>
-        /// Writes a PNG copy of the image, scaled to fit maxSize x maxSize (never enlarged).
-        /// </summary>
-        public static bool GenerateThumbnail(string sourcePath, string destinationPath, int maxSize)
-        {
-            try
-            {
-                using (var source = Image.FromFile(sourcePath))
-                {
-                    var scale = Math.Min(1.0, Math.Min((double)maxSize / source.Width, (double)maxSize / source.Height));
-                    var width = Math.Max(1, (int)Math.Round(source.Width * scale));
-                    var height = Math.Max(1, (int)Math.Round(source.Height * scale));
-                    using (var thumbnail = new Bitmap(width, height))
-                    {
-                        using (var graphics = Graphics.FromImage(thumbnail))
-                        {
-                            graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                            graphics.DrawImage(source, 0, 0, width, height);
-                        }
-                        thumbnail.Save(destinationPath, System.Drawing.Imaging.ImageFormat.Png);
-                    }
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
         }
     }
 

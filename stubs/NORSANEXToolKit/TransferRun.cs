@@ -1,5 +1,6 @@
-// Stand-in for the NORSANEX device toolkit: restoring a backup onto a device (a paid feature,
-// refused in the trial) and copying files to a device (free), run in steps on a timer like a backup.
+// Stand-in for the NORSANEX device toolkit: restoring a backup onto a device and installing a system
+// on it (paid features, refused in the trial), and copying files to a device (free), run in steps
+// on a timer like a backup.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,19 +12,30 @@ namespace NORSANEX
     public static class DeviceTransfers
     {
         /// <summary>
-        /// Restoring a backup is a paid feature and this stand-in holds no licence: the trial
-        /// refuses it at once and asks the program to show its buy screen.
+        /// Restoring a backup is a paid feature, refused in the trial.
         /// </summary>
         public static SafePointer<Operation> restore(this iOSDevice device, VersionedBackupInfo backup)
         {
-            var operation = Operation.Create(device.uid(), o =>
-            {
-                ToolKitThread.Post(ScreenData.NotificationUserInteraction, new ScreenData(device, "buyScreen", "Restore", true));
-                o.Finish(LocalizationManager.Text("RestoreFailed_Label", new Dictionary<string, string> { ["devicename"] = device.displayName() }), false);
-            });
+            var operation = Refused(device, "Restore", "RestoreFailed_Label");
             operation.S.Bridge = new LegacyOperation(device.uid(), LegacyOperation.Type.Restore) { Title = LocalizationManager.Text("RestoreABackup_UserAction") };
             return new SafePointer<Operation>(operation);
         }
+
+        /// <summary>
+        /// Installing a system file (.ipsw) on a device is a paid feature, refused in the trial.
+        /// </summary>
+        public static SafePointer<Operation> installSystem(this iOSDevice device, string ipswPath)
+            => new SafePointer<Operation>(Refused(device, "InstallIPSW", "InstallFailed_Label"));
+
+        /// <summary>
+        /// This stand-in holds no licence: the operation of a paid feature is refused at once and
+        /// asks the program to show its buy screen.
+        /// </summary>
+        static Operation Refused(iOSDevice device, string feature, string failedLabel) => Operation.Create(device.uid(), o =>
+        {
+            ScreenData.Post(device, "buyScreen", feature, true);
+            o.Finish(LocalizationManager.Text(failedLabel, new Dictionary<string, string> { ["devicename"] = device.displayName() }), false);
+        });
 
         /// <summary>
         /// Copies the files to the device (quick transfer is free in the trial); it fails when one
@@ -35,7 +47,7 @@ namespace NORSANEX
             var operation = Operation.Create(device.uid(), null);
             operation.S.Work = o => TransferRun.Start(o, device, "Transfer", () => files.Count > 0 && files.All(File.Exists),
                 () => files.ForEach(f => o.S.Files.Add(Path.GetFileName(f))));
-            operation.S.Bridge = new LegacyOperation(device.uid(), LegacyOperation.Type.Transfer) { Title = LocalizationManager.Text("TransferToDevice_UserAction") };
+            operation.S.Bridge = new LegacyOperation(device.uid(), LegacyOperation.Type.Transfer) { Title = LocalizationManager.Text("QuickTransfer_UserAction") };
             return new SafePointer<Operation>(operation);
         }
     }

@@ -209,22 +209,19 @@ namespace NORSANEX
         public static string NotificationInfoKeyScheme = "NORSANEXInfoKeyScheme";
 
         readonly string Message;
-        readonly bool Persistent;
 
-        HintData(string message, bool persistent)
+        HintData(string message)
         {
             Message = message;
-            Persistent = persistent;
         }
 
         public string message() => Message;
-        public bool persistent() => Persistent;
 
         public static void showHint(string message, bool persistent, Device_SafePointer device, string scheme)
         {
             var infos = new NotificationInfos
             {
-                [NotificationInfoKeyHintData] = new HintData(message, persistent),
+                [NotificationInfoKeyHintData] = new HintData(message),
                 [NotificationInfoKeyScheme] = new StringObject(scheme ?? ""),
             };
             if (device?.unsafePointer() is Device d)

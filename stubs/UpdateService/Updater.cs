@@ -5,7 +5,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Threading;
 using System.Xml.Linq;
 
 namespace DevKit.Updates
@@ -14,27 +13,12 @@ namespace DevKit.Updates
     {
         public static Updater Shared { get; } = new Updater();
 
-        public string FeedFile { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrivaZa", "cydaTra", "updates.xml");
-
-        DispatcherTimer Timer;
+        public string FeedFile { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrivaZa", "cydaTra", "updates.xml");
 
         /// <summary>
-        /// When on, the updater checks by itself once a day.
+        /// Whether the updater checks by itself; this stand-in never does.
         /// </summary>
-        public bool AutomaticallyCheckForUpdates
-        {
-            get => Timer != null;
-            set
-            {
-                Timer?.Stop();
-                Timer = null;
-                if (!value)
-                    return;
-                Timer = new DispatcherTimer { Interval = TimeSpan.FromDays(1) };
-                Timer.Tick += (o, e) => CheckForUpdatesInBackground();
-                Timer.Start();
-            }
-        }
+        public bool AutomaticallyCheckForUpdates { get; set; }
 
         /// <summary>Reports only when a newer version is in the feed.</summary>
         public void CheckForUpdatesInBackground() => Check(false);

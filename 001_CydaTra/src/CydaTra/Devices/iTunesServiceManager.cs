@@ -342,7 +342,16 @@ namespace CydaTra.Devices
 					return;
 				}
 
-				_iTunesService = (ItunesService)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("063D34A4-BF84-4B8D-B699-E8CA06504DDE")));
+				try
+				{
+					_iTunesService = (ItunesService)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("063D34A4-BF84-4B8D-B699-E8CA06504DDE")));
+				}
+				catch
+				{
+					// Without Apple's service, the iPods mounted on this machine are found by the
+					// managed service.
+					_iTunesService = new MountedIpodService();
+				}
 
 				if (_iTunesService == null)
 				{

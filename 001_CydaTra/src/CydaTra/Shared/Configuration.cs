@@ -75,7 +75,7 @@ namespace CydaTra.Shared
             NORSANEX.Config.Instance.minComputerBatteryPercent(Properties.Settings.Default.minComputerBatteryPercent);
             NORSANEX.Config.Instance.maxSimultaneousOperations(Properties.Settings.Default.maxSimultaneousOperations);
             if (Helpers.iTunes.Instance.IsInstalled() && Helpers.iTunes.Instance.iTunesVersion() is Version version) {
-                NORSANEX.Config.Instance.iTunesVersion(version.Major.ToString() + "." + version.Minor.ToString() + "." + version.Revision.ToString());
+                NORSANEX.Config.Instance.iTunesVersion(version.Major.ToString() + "." + version.Minor.ToString() + "." + version.Build.ToString());
             }
             else {
                 NORSANEX.Config.Instance.iTunesVersion("n/a");

@@ -7,8 +7,6 @@ namespace CydaTra.Shared
     /// </summary>
     public static class StringConstants
     {
-        /// <summary>The channel of messages with the full main application.</summary>
-        public const string MainApplicationChannel = "cydaTra";
     }
 
     /// <summary>

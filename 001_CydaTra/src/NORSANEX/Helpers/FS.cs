@@ -100,7 +100,7 @@ namespace NORSANEX.Helpers
         private static readonly Guid IID_IImageList = new Guid("46EB5926-582E-4017-9FDF-E8998DAA0950");
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct SHFILEINFO
+        internal struct SHFILEINFO
         {
             public IntPtr hIcon;
             public int iIcon;
@@ -112,7 +112,7 @@ namespace NORSANEX.Helpers
         }
 
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-        private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
+        internal static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
 
         [DllImport("shell32.dll", EntryPoint = "#727")]
         private static extern int SHGetImageList(int iImageList, ref Guid riid, out IntPtr ppv);
@@ -121,6 +121,6 @@ namespace NORSANEX.Helpers
         private static extern IntPtr ImageList_GetIcon(IntPtr himl, int i, int flags);
 
         [DllImport("user32.dll")]
-        private static extern bool DestroyIcon(IntPtr hIcon);
+        internal static extern bool DestroyIcon(IntPtr hIcon);
     }
 }

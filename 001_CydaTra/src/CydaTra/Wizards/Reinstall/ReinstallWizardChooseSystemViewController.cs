@@ -1,13 +1,14 @@
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
+using NORSANEX;
 
 namespace CydaTra.Wizards.Reinstall
 {
     /// <summary>
     /// The toolkit's "installScreen": the user picks the system file (.ipsw) to install on the
-    /// device; the choice goes to the wizard's UserInfo under "InstallSystemPath", and Next stays
-    /// off until a file is chosen.
+    /// screen's device; the install button stays off until a file is chosen, then hands the file to
+    /// the toolkit and shows its operation on a progress page.
     /// </summary>
     public class ReinstallWizardChooseSystemViewController : WizardWindowScreenDataController
     {
@@ -25,7 +26,7 @@ namespace CydaTra.Wizards.Reinstall
             Content = panel;
         }
 
-        string SystemPath => Wizard?.UserInfo?.TryGetValue("InstallSystemPath", out var path) == true ? path as string : null;
+        string SystemPath;
 
         public override void DidBecomeActive()
         {
@@ -36,8 +37,11 @@ namespace CydaTra.Wizards.Reinstall
         void Update()
         {
             _Path.Text = SystemPath ?? "";
-            if (Wizard != null)
-                Wizard.RightButtonEnabled = SystemPath != null;
+            if (Wizard == null)
+                return;
+            Wizard.RightButtonText = Title;
+            Wizard.RightButtonEnabled = SystemPath != null;
+            Wizard.RightButtonCustomAction = Install;
         }
 
         void Choose()
@@ -45,8 +49,19 @@ namespace CydaTra.Wizards.Reinstall
             var dialog = new OpenFileDialog { Filter = "IPSW (*.ipsw)|*.ipsw" };
             if (dialog.ShowDialog(Window.GetWindow(this)) != true || Wizard == null)
                 return;
-            Wizard.UserInfo["InstallSystemPath"] = dialog.FileName;
+            SystemPath = dialog.FileName;
             Update();
+        }
+
+        void Install()
+        {
+            if (Wizard is not { } wizard || ScreenData?.device().unsafePointer()?.ConvertToType<iOSDevice>() is not iOSDevice device)
+                return;
+            var progress = new WizardWindowProgressViewController();
+            wizard.InsertNextController(progress, true);
+            var operation = device.installSystem(SystemPath).unsafePointer();
+            progress.Operation = operation;
+            operation.runASync();
         }
     }
 }
