@@ -26,7 +26,7 @@ namespace CydaTra.Wizards.Reinstall
             Content = panel;
         }
 
-        string SystemPath;
+        string _SystemPath;
 
         public override void DidBecomeActive()
         {
@@ -36,11 +36,11 @@ namespace CydaTra.Wizards.Reinstall
 
         void Update()
         {
-            _Path.Text = SystemPath ?? "";
+            _Path.Text = _SystemPath ?? "";
             if (Wizard == null)
                 return;
             Wizard.RightButtonText = Title;
-            Wizard.RightButtonEnabled = SystemPath != null;
+            Wizard.RightButtonEnabled = _SystemPath != null;
             Wizard.RightButtonCustomAction = Install;
         }
 
@@ -49,7 +49,7 @@ namespace CydaTra.Wizards.Reinstall
             var dialog = new OpenFileDialog { Filter = "IPSW (*.ipsw)|*.ipsw" };
             if (dialog.ShowDialog(Window.GetWindow(this)) != true || Wizard == null)
                 return;
-            SystemPath = dialog.FileName;
+            _SystemPath = dialog.FileName;
             Update();
         }
 
@@ -59,7 +59,7 @@ namespace CydaTra.Wizards.Reinstall
                 return;
             var progress = new WizardWindowProgressViewController();
             wizard.InsertNextController(progress, true);
-            var operation = device.installSystem(SystemPath).unsafePointer();
+            var operation = device.installSystem(_SystemPath).unsafePointer();
             progress.Operation = operation;
             operation.runASync();
         }
