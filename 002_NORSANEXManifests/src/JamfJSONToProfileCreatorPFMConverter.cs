@@ -258,7 +258,7 @@ namespace NORSANEX.Manifests
                     {
                         if (item is JsonElement titleJsonElement)
                         {
-                            if (GetNSObjectFromJsonElement(titleJsonElement, plistType) is NSObject pfmTitle)
+                            if (GetNSObjectFromJsonElement(titleJsonElement, PFMGenerator.PlistType.String) is NSObject pfmTitle)
                                 pfmRangeTitlesList.Add(pfmTitle);
                         }
                     }

@@ -44,8 +44,9 @@ namespace NORSANEX.Manifests.ManifestBundle
             if (dictionary == null)
             {
                 // Text .strings content is a sequence of "key" = "value"; pairs with no braces, so
-                // it is wrapped in { } to parse as an ASCII property-list dictionary.
-                List<byte> fixedData = data.ToList();
+                // it is read as text (UTF-8, or the encoding its byte-order mark names) and wrapped
+                // in { } to parse as an ASCII property-list dictionary.
+                List<byte> fixedData = Encoding.UTF8.GetBytes(new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd()).ToList();
                 fixedData.Insert(0, Encoding.UTF8.GetBytes("{")[0]);
                 fixedData.Add(Encoding.UTF8.GetBytes("}")[0]);
 

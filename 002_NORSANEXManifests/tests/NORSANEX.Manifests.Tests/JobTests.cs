@@ -96,6 +96,9 @@ payloadkeys:
             Assert.Equal("Localized", ManifestAssert.Text(ManifestAssert.Subkey(result, "PayloadDisplayName"), "pfm_default"));
             Assert.Equal("Shown first.", ManifestAssert.Text(ManifestAssert.Subkey(result, "Greeting"), "pfm_description"));
             Assert.DoesNotContain(((NSArray)result["pfm_subkeys"]).OfType<NSDictionary>(), subkey => subkey["pfm_name"].ToString() == "Other");
+
+            File.WriteAllText(Path.Combine(resources, "en.lproj", "Localizable.strings"), "\"App.pfm_title\" = \"Localisé\";\n", System.Text.Encoding.Unicode);
+            Assert.Equal("Localisé", ManifestAssert.Text(ManifestBundleToProfileCreatorConverter.Convert(bundle), "pfm_title"));
         }
 
         [Fact]
@@ -104,7 +107,7 @@ payloadkeys:
             const string json = @"{""title"": ""Settings"", ""properties"": {
                 ""Mode"": {""type"": ""string"", ""default"": ""fast"", ""enum"": [""fast"", ""safe""], ""pattern"": ""^[a-z]+$"",
                            ""options"": {""enum_titles"": [""Fast"", ""Safe""]}, ""links"": [{""rel"": ""Documentation"", ""href"": ""https://example.com""}]},
-                ""Timeout"": {""type"": ""integer"", ""minimum"": 1, ""maximum"": 60},
+                ""Timeout"": {""type"": ""integer"", ""minimum"": 1, ""maximum"": 60, ""enum"": [1, 60], ""options"": {""enum_titles"": [""Short"", ""Long""]}},
                 ""Tags"": {""type"": ""array"", ""items"": {""type"": ""string""}},
                 ""Proxy"": {""properties"": {""Port"": {""type"": ""number""}}}}}";
             var schema = JsonSerializer.Deserialize<JamfJSON.Manifest>(json);
@@ -119,6 +122,7 @@ payloadkeys:
             Assert.Equal("https://example.com", ManifestAssert.Text(mode, "pfm_documentation_url"));
             var timeout = ManifestAssert.Subkey(result, "Timeout");
             Assert.Equal(60, ((NSNumber)timeout["pfm_range_max"]).ToInt());
+            Assert.Equal(new[] { "Short", "Long" }, ((NSArray)timeout["pfm_range_list_titles"]).Select(item => item.ToString()));
             Assert.Equal("string", ManifestAssert.Text((NSDictionary)((NSArray)ManifestAssert.Subkey(result, "Tags")["pfm_subkeys"]).Single(), "pfm_type"));
             var proxy = ManifestAssert.Subkey(result, "Proxy");
             Assert.Equal("dictionary", ManifestAssert.Text(proxy, "pfm_type"));
