@@ -202,6 +202,7 @@ namespace CydaTra
                 // value is ignored and leaves startInfo null.
                 if (arg.StartsWith("--start-options:"))
                 {
+                    startInfo = null;
                     try
                     {
                         var xml = arg.Substring("--start-options:".Length);

@@ -149,8 +149,8 @@ namespace CydaTra
          }
 
          actions.ToList().ForEach(o =>
-            o.ToList().CompactMap(a => {
-               if(!available.Contains(a)) {
+            available = o.ToList().CompactMap(a => {
+               if(!available.Exists(b => b.Action == a.Action)) {
                   return null;
                }
 

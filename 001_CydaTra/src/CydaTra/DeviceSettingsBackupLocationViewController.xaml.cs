@@ -146,16 +146,21 @@ namespace CydaTra
             // marshalled back with Dispatcher.Invoke.
             var task = new System.Threading.Tasks.Task(delegate ()
             {
-                device.changeBackupRootPath(selectedPath);
-
-                Dispatcher.Invoke(delegate ()
+                try
                 {
-                    Saving = false;
-                    UpdateSaveDiscardButtons();
-                    UpdateCurrentBackupLocation();
+                    device.changeBackupRootPath(selectedPath);
+                }
+                finally
+                {
+                    Dispatcher.Invoke(delegate ()
+                    {
+                        Saving = false;
+                        UpdateSaveDiscardButtons();
+                        UpdateCurrentBackupLocation();
 
-                    callback?.Invoke();
-                });
+                        callback?.Invoke();
+                    });
+                }
             });
             task.Start();
         }
@@ -167,6 +172,11 @@ namespace CydaTra
         public void Reset()
         {
             var device = Item.Device as iOSDevice;
+
+            if (BackupLocationViewController?.ListView is { } oldListView)
+            {
+                oldListView.SelectionChanged -= ListView_SelectionChanged;
+            }
 
             if (device != null)
             {

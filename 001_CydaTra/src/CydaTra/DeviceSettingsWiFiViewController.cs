@@ -38,15 +38,16 @@ namespace CydaTra
             
             // The observer is created before InitializeComponent, but it is subscribed only after
             // the controls exist, because the handler uses WifiStatusButton.
-            Observer = new NORSANEX.Notifications.GenericObserver(DispatchNotification);
+            var page = new System.WeakReference<DeviceSettingsWiFiViewController>(this);
+            Observer = new NORSANEX.Notifications.GenericObserver(notification => { if (page.TryGetTarget(out var target)) { target.DispatchNotification(notification); } });
             InitializeComponent();
 
             Observer.Add(Device.NotificationDeviceInfosRefresh);
         }
         
         /// <summary>
-        /// The finalizer unsubscribes, so the notification source keeps this instance alive until
-        /// the subscription is removed.
+        /// The observer holds this page only weakly, so the page can be collected once it is
+        /// dropped, and the finalizer then unsubscribes.
         /// </summary>
         ~DeviceSettingsWiFiViewController() { Observer.RemoveAllNotifications(); }
         

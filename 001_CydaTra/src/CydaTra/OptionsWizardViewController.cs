@@ -107,11 +107,13 @@ namespace CydaTra
                     wizard.LeftButtonVisible = true;
                 }
                 // Without a custom action title the left button becomes Cancel, replacing
-                // Previous.
+                // Previous, and is shown on the first page even when it is also the last.
                 if (ActionTitle == null || ActionTitle?.Length <= 0)
                 {
                     wizard.LeftButtonText = L10N.Localize("Cancel_UserAction");
                     wizard.LeftButtonCustomAction = (Action)Cancel;
+                    if (wizard.IsFirstController(this))
+                        wizard.LeftButtonVisible = true;
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace CydaTra
 			{
 				try
 				{
-					if (File.Exists(operation.destinationFiles()[0]))
+					if (File.Exists(operation.destinationFiles()[0]) || Directory.Exists(operation.destinationFiles()[0]))
 					{
 						FileAttributes attr;
 						try
@@ -127,7 +127,7 @@ namespace CydaTra
 			{
 				try
 				{
-					if (File.Exists(operation.DestinationFilenames[0]))
+					if (File.Exists(operation.DestinationFilenames[0]) || Directory.Exists(operation.DestinationFilenames[0]))
 					{
 						FileAttributes attr;
 						try

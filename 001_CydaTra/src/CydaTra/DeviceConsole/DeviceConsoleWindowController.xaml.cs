@@ -348,6 +348,7 @@ namespace CydaTra.DeviceConsole
 					}
 
 					_PendingMessages.Clear();
+					HasMessages = _Messages.Count > 0;
 					return;
 				}
 

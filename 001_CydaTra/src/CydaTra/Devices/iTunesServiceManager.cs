@@ -116,7 +116,8 @@ namespace CydaTra.Devices
 					// Written once per serial number; an existing icon is kept.
 					if(!System.IO.File.Exists(iconPath)&& ipod.Icon != null)
 					{
-						System.Drawing.Image img = ipod.Icon.ToBitmap();
+						using (System.Drawing.Icon icon = ipod.Icon)
+						using (System.Drawing.Image img = icon.ToBitmap())
 						using (FileStream fs = new FileStream(iconPath, FileMode.Create))
 						{
 							img.Save(fs, System.Drawing.Imaging.ImageFormat.Png);
@@ -126,9 +127,18 @@ namespace CydaTra.Devices
 					// Runs only once a drive letter, serial and volume label are known.
 					DeviceManager.getInstance().registeriPodDevice(ipod.SerialNumber, ipod.Name, ipod.MountPoint);
 				}
-				catch
+				catch (Exception e)
 				{
-					
+					// A failed mount is logged and the device's API locked again, as after a
+					// mount that times out.
+					NORSANEX.Debug.Log("iTunesServiceManager: mounting device " + pDeviceHandle + " failed: " + e.ToString());
+					try
+					{
+						_iTunesDevices.LockAPI(pDeviceHandle);
+					}
+					catch
+					{
+					}
 				}
 			}
 		}
@@ -159,14 +169,17 @@ namespace CydaTra.Devices
 			}
 
 			// A handle already known is ignored, so a repeated plug notification does not mount
-			// twice.
-			if(_iPods.ContainsKey(pDeviceHandle))
+			// twice. Devices register on their own tasks, so _iPods is only touched under _lock.
+			lock(_lock)
 			{
-				return;
-			}
+				if(_iPods.ContainsKey(pDeviceHandle))
+				{
+					return;
+				}
 
-			iPod new_ipod = new iPod(pDeviceHandle);
-			_iPods.Add(pDeviceHandle, new_ipod);
+				iPod new_ipod = new iPod(pDeviceHandle);
+				_iPods.Add(pDeviceHandle, new_ipod);
+			}
 
 			//-------------------
 			// Get the iPhone's Drive format
@@ -230,12 +243,14 @@ namespace CydaTra.Devices
 				return;
 			}
 
-			if (!_iPods.ContainsKey(pDeviceHandle))
+			iPod ipod;
+			lock (_lock)
 			{
-				return;
+				if (!_iPods.TryGetValue(pDeviceHandle, out ipod))
+				{
+					return;
+				}
 			}
-
-			iPod ipod = _iPods[pDeviceHandle];
 
 			// Deregister this iDevice from DeviceManager
 			if (ipod != null)
@@ -256,7 +271,10 @@ namespace CydaTra.Devices
 			// Unlocks the device's API and forgets the handle, so a later plug-in registers it
 			// afresh.
 			_iTunesDevices.UnlockAPI(pDeviceHandle);
-			_iPods.Remove(pDeviceHandle);
+			lock (_lock)
+			{
+				_iPods.Remove(pDeviceHandle);
+			}
 		}
 
 

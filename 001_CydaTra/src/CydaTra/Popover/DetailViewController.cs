@@ -362,9 +362,13 @@ namespace CydaTra.Popover
             // it happens
             if (BackupLocation == null || BackupLocation.Length == 0)
             {
-                // The first time a path is seen it is only recorded. No reload happens, because
-                // the constructor already calls ReloadBackups.
+                // On the first refresh (no info rows yet) the path is only recorded, because the
+                // constructor calls ReloadBackups next. A path that appears later reloads them.
                 BackupLocation = Item.Device.backupRootPath();
+                if (Infos.Count > 0 && BackupLocation?.Length > 0)
+                {
+                    ReloadBackups();
+                }
             } else if (Item.Device.backupRootPath() != BackupLocation)
             {
                 BackupLocation = Item.Device.backupRootPath();

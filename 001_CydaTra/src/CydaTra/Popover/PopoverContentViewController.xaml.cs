@@ -278,7 +278,6 @@ namespace CydaTra.Popover
 						foreach(MiniDeviceItem item in this.DeviceItems) {
 							if(item.Device.uid() == deviceUID) {
 								this._RemoveDeviceItemForDevice(item.Device);
-								item.Device.remove();
 								break;
 							}
 						}
@@ -564,9 +563,9 @@ namespace CydaTra.Popover
 				device.remove();
 			}
 
-			_AdjustTableViewHeight();
-
 			ShowSearch = DeviceItems.Count > MaxRows;
+
+			_AdjustTableViewHeight();
 		}
 
 		private void _UpdateDeviceItemForDevice(iOSDevice device)

@@ -82,7 +82,7 @@ namespace CydaTra.Shared
                 itemToSelect = (LegacyBackupLocationItem)_ListView.Items[0];
             }
             if (itemToSelect != null) {
-                SelectedPath = itemToSelect.Path;
+                SelectedPath = Paths.ValidBackupPathForPath(itemToSelect.Path);
                 _ListView.SelectedItem = itemToSelect;
                 _ListView.ScrollToSelection(ListViewScrollPolicy.Top);
                 Delegate?.ControllerDidChooseLocation(this, itemToSelect.Mounted);

@@ -56,15 +56,15 @@ namespace CydaTra.Shared
 
         public void UpdateDisplay()
         {
-            // Both flags are read on the calling thread before the dispatch. They must be computed
-            // before line 70 can change OtherDiskUsage, so HasDetailedDiskUsage reflects the
-            // caller's own input.
+            // Both flags are read on the calling thread before the dispatch, from the caller's own
+            // input.
             HasDiskUsage = TotalDiskUsage != 0;
             HasDetailedDiskUsage = _HasDataBars();
 
             Action updateAction = () =>
             {
-                var maxValue = DiskCapacity;
+                double maxValue = DiskCapacity;
+                var otherDiskUsage = OtherDiskUsage;
                 if (HasDetailedDiskUsage)
                 {
                     // The scale is the capacity with the reported total swapped for the sum of the
@@ -91,10 +91,15 @@ namespace CydaTra.Shared
                 else
                 {
                     // Without a breakdown, the whole used amount is drawn as a single Other
-                    // segment. This writes the OtherDiskUsage property itself. On the next call,
-                    // _HasDataBars sees a non-zero Other value whenever the total was non-zero, so
-                    // that call takes the detailed branch.
-                    OtherDiskUsage = TotalDiskUsage;
+                    // segment. The OtherDiskUsage property itself is left as the caller set it.
+                    otherDiskUsage = TotalDiskUsage;
+                }
+
+                // With no capacity yet there is nothing to scale against; an infinite scale draws
+                // every segment with width 0 instead of NaN or infinity.
+                if (maxValue == 0)
+                {
+                    maxValue = double.PositiveInfinity;
                 }
 
                 // Each segment width is a fraction of the control's current rendered width.
@@ -110,7 +115,7 @@ namespace CydaTra.Shared
                 DocumentsWidth = ActualWidth * ((double)DocumentsDiskUsage / maxValue);
                 LogsWidth = ActualWidth * ((double)LogsDiskUsage / maxValue);
                 SystemWidth = ActualWidth * ((double)SystemDiskUsage / maxValue);
-                OtherWidth = ActualWidth * ((double)OtherDiskUsage / maxValue);
+                OtherWidth = ActualWidth * ((double)otherDiskUsage / maxValue);
 
                 // Each text is the localised label, one space, then the human-readable size. Texts
                 // are rebuilt on every update, so a change of language appears on the next call. A
@@ -124,7 +129,7 @@ namespace CydaTra.Shared
                 DocumentsDiskUsageText = L10N.Localize("DiskUseDocuments_Label") + " " + NORSANEXToolKit.bytesToHumanReadable(DocumentsDiskUsage);
                 LogsDiskUsageText = L10N.Localize("DiskUseLogs_Label") + " " + NORSANEXToolKit.bytesToHumanReadable(LogsDiskUsage);
                 SystemDiskUsageText = L10N.Localize("DiskUseSystem_Label") + " " + NORSANEXToolKit.bytesToHumanReadable(SystemDiskUsage);
-                OtherDiskUsageText = L10N.Localize("DiskUseOther_Label") + " " + NORSANEXToolKit.bytesToHumanReadable(OtherDiskUsage);
+                OtherDiskUsageText = L10N.Localize("DiskUseOther_Label") + " " + NORSANEXToolKit.bytesToHumanReadable(otherDiskUsage);
             };
 
             try

@@ -55,6 +55,7 @@ namespace CydaTra.StartWindow
             if (System.Windows.Application.Current?.MainWindow is MainWindow main)
             {
                 main.PopoverContentViewController.DeviceItemsCollection.CollectionChanged += DeviceItemsCollectionChanged;
+                Closed += (o, e) => main.PopoverContentViewController.DeviceItemsCollection.CollectionChanged -= DeviceItemsCollectionChanged;
                 // Called once with null arguments to fill the list from devices already present.
                 DeviceItemsCollectionChanged(null, null);
             }

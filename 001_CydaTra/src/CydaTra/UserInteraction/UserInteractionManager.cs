@@ -91,10 +91,8 @@ namespace CydaTra.UserInteraction
                     if (notificationName == DialogBoxData.NotificationUserInteraction)
                         HandleNotificationForDialogBoxData(notification);
 
-                    // Wait for delegate to be ready before showing screen/hint data
-                    if (DelegateObject == null)
-                        return;
-
+                    // Screen/hint data is queued even without a delegate; it is shown once a
+                    // delegate is set
                     if (notificationName == NORSANEX.ScreenData.NotificationUserInteraction)
                         HandleNotificationForScreenData(notification);
                     else if (notificationName == NORSANEX.HintData.NotificationUserInteraction)

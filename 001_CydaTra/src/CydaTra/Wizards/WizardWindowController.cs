@@ -383,6 +383,10 @@ namespace CydaTra.Wizards
 
             if (makeActive) {
                 _SetActiveController(controller, Direction.Right);
+            } else if (CurrentController is not null && IsLastController(controller) && RightButtonText == L10N.Localize("Done_UserConfirmation")) {
+                // The current page was the last one, so its default Done now leads to the new
+                // page and reads Next.
+                RightButtonText = L10N.Localize("Next(Navigation)_UserAction");
             }
         }
 
@@ -469,6 +473,10 @@ namespace CydaTra.Wizards
 
             if (controllerToShow is not null) {
               _SetActiveController(controllerToShow, Direction.Right);
+              // Every page skipped: the walk has closed the window, which cannot be shown now.
+              if (CurrentController is null) {
+                return;
+              }
             }
 
             base.Show();
@@ -712,7 +720,7 @@ namespace CydaTra.Wizards
             // page working on a device other than the window's, then the window's Device. The
             // device menu stays hidden unless the screen-data device is an unpaired iOS device.
             if (CurrentController is WizardWindowScreenDataController { ScreenData: not null } screenDataController) {
-                var device = screenDataController is WizardWindowScreenDataController dataController ? dataController.ScreenData?.device().unsafePointer() : null;
+                var device = screenDataController is WizardWindowScreenDataController dataController ? dataController.ScreenData?.device()?.unsafePointer() : null;
                 if (device is not null) {
                     _DeviceName = device.displayName();
                     _DeviceDescription = device.description();

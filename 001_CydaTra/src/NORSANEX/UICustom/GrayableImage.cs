@@ -16,11 +16,17 @@ namespace NORSANEX.UICustom
         private ImageSource _GrayRepresentation;
         private ImageSource _OriginalRepresentation;
         private ImageBrush _GrayMask;
+        private bool _SwappingSource;
 
         public GrayableImage()
         {
             IsEnabledChanged += _OnIsEnabledChanged;
-            SourceUpdated += _OnSourceChanged;
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == SourceProperty && !_SwappingSource) { _OnSourceChanged(this, EventArgs.Empty); }
         }
 
         private void _OnIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -30,9 +36,9 @@ namespace NORSANEX.UICustom
             // The first source seen is kept as the original, so it can be restored on re-enable.
             if (_OriginalRepresentation == null) { _OriginalRepresentation = Source; }
 
-            // Detached while Source is swapped here, so our own change does not reset the cached
+            // Flagged while Source is swapped here, so our own change does not reset the cached
             // original.
-            SourceUpdated -= _OnSourceChanged;
+            _SwappingSource = true;
 
             if ((bool)e.NewValue)
             {
@@ -54,7 +60,7 @@ namespace NORSANEX.UICustom
                 OpacityMask = _GrayMask;
             }
 
-            SourceUpdated += _OnSourceChanged;
+            _SwappingSource = false;
         }
 
         /// <summary>

@@ -46,8 +46,7 @@ namespace NORSANEX.UICustom
             new PropertyMetadata(true));
 
         /// <summary>
-        /// Changing the value adds the new handler to Button.Click. An earlier handler is not
-        /// removed, so setting it twice leaves both attached.
+        /// Changing the value replaces the earlier handler on Button.Click with the new one.
         /// </summary>
         public static DependencyProperty ClickProperty = DependencyProperty.Register("Click",
             typeof(RoutedEventHandler),
@@ -60,6 +59,11 @@ namespace NORSANEX.UICustom
                 if (af == null || af.Button == null)
                 {
                     return;
+                }
+
+                if(e.OldValue != null)
+                {
+                    af.Button.Click -= (e.OldValue as RoutedEventHandler);
                 }
 
                 if(e.NewValue != null)

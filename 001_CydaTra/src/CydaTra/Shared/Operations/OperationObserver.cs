@@ -105,6 +105,7 @@ internal class OperationObserver
 			if (disposing)
 			{
 				((Observer)LegacyOperationObserver).Dispose();
+				((Observer)CoreOperationObserver).Dispose();
 				RefreshTimer?.Stop();
 			}
 		}
@@ -257,10 +258,14 @@ internal class OperationObserver
 				o.Refresh();
 				this.OnOperationProgress?.Invoke(o, new EventArgs());
 			});
-			ExtraItems.ForEach(delegate(IOperationItem o)
+			// Extra items are added and removed from other threads under Lock.
+			lock (Lock)
 			{
-				o.Refresh();
-			});
+				ExtraItems.ForEach(delegate(IOperationItem o)
+				{
+					o.Refresh();
+				});
+			}
 		});
 	}
 

@@ -76,7 +76,7 @@ namespace NORSANEX.UICustom.Popover
 
         /// <summary>
         /// Must be called before Show. The element's window LocationChanged handler is attached
-        /// here, so the popover follows when that window moves.
+        /// here, so the popover follows when that window moves, and detached when it closes.
         /// </summary>
         public void ShowRelativeToElement(FrameworkElement element)
         {
@@ -91,6 +91,7 @@ namespace NORSANEX.UICustom.Popover
                 if (mainWindow != null)
                 {
                     mainWindow.LocationChanged += _OnParentWindowLocationChanged;
+                    Closed += (sender, e) => mainWindow.LocationChanged -= _OnParentWindowLocationChanged;
                 }
             }
 
