@@ -71,7 +71,7 @@ namespace NORSANEX.Traits
 					// checks this flag. Once enabled, it stays enabled.
 					if (value) {
 						if (ListBox is { IsLoaded: true }) {
-							_InitializedRectangleSelection();
+							_InitializeRectangleSelection();
 						}
 						_AllowsRectangleSelection = true;
 					} else if (!value && _AllowsRectangleSelection) {
@@ -142,7 +142,7 @@ namespace NORSANEX.Traits
 				listBox.Loaded -= _ListBox_Loaded;
 			}
 
-			private void _InitializedRectangleSelection()
+			private void _InitializeRectangleSelection()
             {
 				// This guard lets both the setter and load-time setup call this method without
 				// creating a second AutoScroller or adorner.
@@ -170,7 +170,7 @@ namespace NORSANEX.Traits
 			private void _InitializeElements(ListBox listBox)
             {
 				if (AllowsRectangleSelection) {
-					_InitializedRectangleSelection();
+					_InitializeRectangleSelection();
 				}
 
 				// The callback does nothing; only the running time of this delayer is used, as the
@@ -656,7 +656,7 @@ namespace NORSANEX.Traits
 			/// </summary>
 			public void UpdateSelection()
 			{
-				var r1 = new Rect(
+				var selectionRect = new Rect(
 					_RectangleStartPoint, _RectangleEndPoint);
 
 				foreach (var listBoxItem in ListBox.GetVisualChildren<ListBoxItem>()) {
@@ -668,10 +668,10 @@ namespace NORSANEX.Traits
 					try {
 
 						var mappedPoint = new Point();
-						var containerSelectionAdorner = _ScrollViewer.GetVisualChild<ItemsPresenter>();
-						if (containerSelectionAdorner != null) {
+						var selectionContainer = _ScrollViewer.GetVisualChild<ItemsPresenter>();
+						if (selectionContainer != null) {
 							mappedPoint = listBoxItem
-								.TransformToVisual(containerSelectionAdorner)
+								.TransformToVisual(selectionContainer)
 								.Transform(new Point(0, 0));
 						}
 
@@ -682,7 +682,7 @@ namespace NORSANEX.Traits
 							continue;
 						}
 
-						var r2 = new Rect(
+						var itemRect = new Rect(
 							mappedPoint.X,
 							mappedPoint.Y,
 							listBoxItem.ActualWidth,
@@ -692,7 +692,7 @@ namespace NORSANEX.Traits
 						// inversion". A Ctrl background drag therefore deselects previously
 						// selected items that it covers, and selects them again once it leaves
 						// them.
-						var flag = r1.IntersectsWith(r2);
+						var isInRectangle = selectionRect.IntersectsWith(itemRect);
 
 						var shouldInvert =
 							_ItemsToInvertSelection != null
@@ -700,7 +700,7 @@ namespace NORSANEX.Traits
 
 						listBoxItem.SetValue(
 							Selector.IsSelectedProperty,
-							flag != shouldInvert);
+							isInRectangle != shouldInvert);
 
 					} catch { }
 				}
