@@ -53,22 +53,22 @@ namespace NORSANEX.UICustom
             typeof(ToolbarItem),
             new PropertyMetadata(null, (o, e) =>
             {
-                var af = o as ToolbarItem;
+                var toolbarItem = o as ToolbarItem;
 
                 // If Button is still null when the value changes, the handler is never attached.
-                if (af == null || af.Button == null)
+                if (toolbarItem == null || toolbarItem.Button == null)
                 {
                     return;
                 }
 
                 if(e.OldValue != null)
                 {
-                    af.Button.Click -= (e.OldValue as RoutedEventHandler);
+                    toolbarItem.Button.Click -= (e.OldValue as RoutedEventHandler);
                 }
 
                 if(e.NewValue != null)
                 {
-                    af.Button.Click += (e.NewValue as RoutedEventHandler);
+                    toolbarItem.Button.Click += (e.NewValue as RoutedEventHandler);
                 }
             }));
         #endregion // DependencyProperties

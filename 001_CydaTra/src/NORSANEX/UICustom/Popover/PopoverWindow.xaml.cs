@@ -86,12 +86,12 @@ namespace NORSANEX.UICustom.Popover
 
             if (element != null)
             {
-                var mainWindow = element.Window();
+                var parentWindow = element.Window();
 
-                if (mainWindow != null)
+                if (parentWindow != null)
                 {
-                    mainWindow.LocationChanged += _OnParentWindowLocationChanged;
-                    Closed += (sender, e) => mainWindow.LocationChanged -= _OnParentWindowLocationChanged;
+                    parentWindow.LocationChanged += _OnParentWindowLocationChanged;
+                    Closed += (sender, e) => parentWindow.LocationChanged -= _OnParentWindowLocationChanged;
                 }
             }
 
