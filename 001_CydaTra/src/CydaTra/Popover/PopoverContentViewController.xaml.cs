@@ -262,10 +262,10 @@ namespace CydaTra.Popover
 			this.Dispatcher.BeginInvoke(() => {
 				if(info.TryGetValue("UpdateInfoForDeviceWithUDID", out object udidObject)) {
 					if(udidObject is string udid) {
-						foreach (MiniDeviceItem device in this.DeviceItems) {
-							if(device.DeviceUDID == udid) {
-								device.Device.getBackup().unsafePointer()?.refreshInfo();
-								device.Device.refreshDeviceInfosASync(false);
+						foreach (MiniDeviceItem deviceItem in this.DeviceItems) {
+							if(deviceItem.DeviceUDID == udid) {
+								deviceItem.Device.getBackup().unsafePointer()?.refreshInfo();
+								deviceItem.Device.refreshDeviceInfosASync(false);
 								return;
 							}
 						}
@@ -361,7 +361,7 @@ namespace CydaTra.Popover
 				deviceItem.AddNotification(deviceNotification);
 
 				if(notificationData.silent() == false && CydaTra.Properties.Settings.Default.disableNotifications == false) {
-					if((System.Windows.Application.Current as App) is not App app) {
+					if(System.Windows.Application.Current is not App app) {
 						return;
 					}
 
@@ -512,7 +512,7 @@ namespace CydaTra.Popover
 			// A last-backup time of 0 means there has never been a backup, so a localized
 			// placeholder is shown instead of a date.
 			if(device.timeLastBackup() > 0) {
-				item.Subtitle = (string)_Formatter.Convert(DateTimeExtension.FromUnixTimestamp(device.timeLastBackup()), typeof(string), null, null as CultureInfo);
+				item.Subtitle = (string)_Formatter.Convert(DateTimeExtension.FromUnixTimestamp(device.timeLastBackup()), typeof(string), null, null);
 			} else {
 				item.Subtitle = L10N.Localize("NoBackup_Info");
 			}
@@ -539,10 +539,10 @@ namespace CydaTra.Popover
 			MiniDeviceItem? item = null;
 			bool found = false;
 
-			foreach(MiniDeviceItem item_ in DeviceItems) {
-				if(item_.Device.uid() == device.uid()) {
+			foreach(MiniDeviceItem deviceItem in DeviceItems) {
+				if(deviceItem.Device.uid() == device.uid()) {
 					found = true;
-					item = item_;
+					item = deviceItem;
 					break;
 				}
 			}
@@ -604,7 +604,7 @@ namespace CydaTra.Popover
 				var title = device.displayName();
 				string subtitle;
 				if(device.timeLastBackup() > 0) {
-					subtitle = (string)_Formatter.Convert(DateTimeExtension.FromUnixTimestamp(device.timeLastBackup()), typeof(string), null, null as CultureInfo);
+					subtitle = (string)_Formatter.Convert(DateTimeExtension.FromUnixTimestamp(device.timeLastBackup()), typeof(string), null, null);
 				} else {
 					subtitle = L10N.Localize("NoBackup_Info");
 				} 
@@ -693,8 +693,7 @@ namespace CydaTra.Popover
 		{
 			var task = new Task(() =>
 			{
-				DeviceManager d = DeviceManager.getInstance();
-				d?.refreshAllConnectedDevicesInfo();
+				DeviceManager.getInstance()?.refreshAllConnectedDevicesInfo();
 			});
 			task.Start();
 			if (DetailViewController != null)
