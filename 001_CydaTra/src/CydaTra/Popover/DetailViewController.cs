@@ -287,9 +287,8 @@ namespace CydaTra.Popover
             {
                 return;
             }
-            var result = notification.Infos[DeviceManager.NotificationInfoKeyDevice];
             // Payloads that are not a Device are dropped before switching threads.
-            if (!(result is Device device))
+            if (!(notification.Infos[DeviceManager.NotificationInfoKeyDevice] is Device device))
             {
                 return;
             }
@@ -319,8 +318,7 @@ namespace CydaTra.Popover
                 return;
             }
 
-            var cmd = notification.Infos[LegacyOperation.NotificationInfoKeyOperation];
-            if (!(cmd is LegacyOperation operation))
+            if (!(notification.Infos[LegacyOperation.NotificationInfoKeyOperation] is LegacyOperation operation))
             {
                 return;
             }
