@@ -205,12 +205,12 @@ namespace CydaTra
                     startInfo = null;
                     try
                     {
-                        var xml = arg.Substring("--start-options:".Length);
-                        var anotherInfo = Encoding.UTF8.GetString(Convert.FromBase64String(xml));
+                        var encoded = arg.Substring("--start-options:".Length);
+                        var xml = Encoding.UTF8.GetString(Convert.FromBase64String(encoded));
                         var serializer = new XmlSerializer(typeof(Messenger.MessageDictionary));
-                        using (var outer = new StringReader(anotherInfo))
+                        using (var reader = new StringReader(xml))
                         {
-                            startInfo = serializer.Deserialize(outer) as Messenger.MessageDictionary;
+                            startInfo = serializer.Deserialize(reader) as Messenger.MessageDictionary;
                         }
                     }
                     catch { }
@@ -235,10 +235,10 @@ namespace CydaTra
                     updaterTimer.Stop();
                     CheckForUpdatesInBackground(null, null);
 
-                    var resetTimer = new DispatcherTimer();
-                    resetTimer.Interval = TimeSpan.FromDays(1);
-                    resetTimer.Tick += CheckForUpdatesInBackground;
-                    resetTimer.Start();
+                    var dailyTimer = new DispatcherTimer();
+                    dailyTimer.Interval = TimeSpan.FromDays(1);
+                    dailyTimer.Tick += CheckForUpdatesInBackground;
+                    dailyTimer.Start();
                 };
 
                 updaterTimer.Start();
