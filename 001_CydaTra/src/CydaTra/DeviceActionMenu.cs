@@ -15,8 +15,8 @@ namespace CydaTra {
          DP.InitializeProperties(typeof(DeviceActionMenu));
       }
 
-      public DeviceActionMenu(DeviceItem device) {
-         Item = device;
+      public DeviceActionMenu(DeviceItem item) {
+         Item = item;
          Setup();
       }
 
@@ -109,7 +109,7 @@ namespace CydaTra {
             if(o is System.Windows.Controls.Separator && previousItem is System.Windows.Controls.Separator) {
                o.Visibility = Visibility.Collapsed;
             }
-            previousItem = o as Control;
+            previousItem = o;
          });
 
          // The last item that is still visible, if it is a separator, is hidden so the menu never
