@@ -102,7 +102,7 @@ namespace CydaTra
 
 		[DP] public bool IsAvailable { get => this.Get<bool>(); set => this.Set(value); }
 
-		[DP(DefaultValue = (bool)true)] public bool CanRemove { get => this.Get<bool>(); set => this.Set(value); }
+		[DP(DefaultValue = true)] public bool CanRemove { get => this.Get<bool>(); set => this.Set(value); }
 
 		[DP] public ImageSource Icon { get => this.Get<ImageSource>(); set => this.Set(value); }
 
@@ -114,7 +114,7 @@ namespace CydaTra
 
 		[DP] public string AvailableBytesText { get => this.Get<string>(); set => this.Set(value); }
 
-		[DP(DefaultValue = (bool)false)] public bool IsDefault { get => this.Get<bool>(); set => this.Set(value); }
+		[DP(DefaultValue = false)] public bool IsDefault { get => this.Get<bool>(); set => this.Set(value); }
 
 		[DP(DefaultValue = "")] public string AccessibilityLabel { get => this.Get<string>(); set => this.Set(value); }
 
