@@ -134,7 +134,7 @@ namespace CydaTra
 
         private void ShowHelp()
         {
-            URL.Open($"https://help.example/guides/device-options#additional-options");
+            URL.Open("https://help.example/guides/device-options#additional-options");
         }
 
 		#endregion
@@ -218,8 +218,7 @@ namespace CydaTra
 				if (ushort.TryParse(Regex.Match(LowBatteryTextField.Text, @"\d+").Value, out ushort newValue))
 				{
 					// Clamped to 10..90, so "5" gives 10 and "95" gives 90.
-					var normalizedValue = Math.Max(Math.Min(newValue, MaximumLowBatteryNotification), MinimumLowBatteryNotification);
-					return normalizedValue;
+					return Math.Max(Math.Min(newValue, MaximumLowBatteryNotification), MinimumLowBatteryNotification);
 				}
 			}
 
@@ -229,8 +228,7 @@ namespace CydaTra
 			{
 				if (ushort.TryParse(Regex.Match(PreviousTextFieldValue, @"\d+").Value, out ushort oldValue))
 				{
-					var normalizedValue = Math.Max(Math.Min(oldValue, MaximumLowBatteryNotification), MinimumLowBatteryNotification);
-					return normalizedValue;
+					return Math.Max(Math.Min(oldValue, MaximumLowBatteryNotification), MinimumLowBatteryNotification);
 				}
 			}
 
