@@ -272,9 +272,9 @@ namespace CydaTra
                 device.estimatedBackupSize() > 0 &&
                 device.estimatedBackupSize() >= (ulong)backupLocationItem.Info.AvailableFreeSpace)
             {
-                var message1 = L10N.Localize("BackupLocationNotEnoughSpace_Title",
+                var title = L10N.Localize("BackupLocationNotEnoughSpace_Title",
                     "volumename", backupLocationItem.Name);
-                var message2 = L10N.Localize("BackupLocationNotEnoughSpace_Info", new Dictionary<string, string>
+                var message = L10N.Localize("BackupLocationNotEnoughSpace_Info", new Dictionary<string, string>
                 {
                     { "volumename", backupLocationItem.Name },
                     { "devicename", device.name() },
@@ -282,7 +282,7 @@ namespace CydaTra
                     { "freespace", NORSANEXToolKit.bytesToHumanReadable((ulong)backupLocationItem.Info.AvailableFreeSpace) }
                 });
 
-                DialogBoxWindow.ShowDialogBoxWarning(message1, message2);
+                DialogBoxWindow.ShowDialogBoxWarning(title, message);
                 backupLocationItem.DidShowSpaceWarning = true;
             }
         }
