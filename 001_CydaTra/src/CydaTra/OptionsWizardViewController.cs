@@ -80,14 +80,14 @@ namespace CydaTra
             wizard.LeftButtonVisible = false;
             // Default actions are set first; the transient branch and the cancel rule below
             // overwrite them.
-            wizard.LeftButtonCustomAction = (Action)Previous;
-            wizard.RightButtonCustomAction = (Action)Next;
+            wizard.LeftButtonCustomAction = Previous;
+            wizard.RightButtonCustomAction = Next;
             if (Behavior == BehaviorStyle.Transient)
             {
                 // A transient page shows only a Back button, which also removes this page from the
                 // wizard.
                 wizard.LeftButtonText = L10N.Localize("Back(Navigation)_UserAction");
-                wizard.LeftButtonCustomAction = (Action)TransientBack;
+                wizard.LeftButtonCustomAction = TransientBack;
                 wizard.RightButtonCustomAction = null;
                 wizard.LeftButtonVisible = true;
                 wizard.RightButtonVisible = false;
@@ -111,7 +111,7 @@ namespace CydaTra
                 if (ActionTitle == null || ActionTitle?.Length <= 0)
                 {
                     wizard.LeftButtonText = L10N.Localize("Cancel_UserAction");
-                    wizard.LeftButtonCustomAction = (Action)Cancel;
+                    wizard.LeftButtonCustomAction = Cancel;
                     if (wizard.IsFirstController(this))
                         wizard.LeftButtonVisible = true;
                 }
