@@ -43,20 +43,18 @@ namespace CydaTra
 
 			if (e.Property.Name == nameof(SelectedBatteryItemValue))
 			{
-				object val = e.NewValue;
 				// Only a boxed ushort is stored. A value of any other type is ignored.
-				if (val is ushort ushort1)
+				if (e.NewValue is ushort percent)
 				{
-					Properties.Settings.Default.minComputerBatteryPercent = ushort1;
+					Properties.Settings.Default.minComputerBatteryPercent = percent;
 				}
 			}
 			else if (e.Property.Name == nameof(SelectedSimultaneousOperationsItemValue))
 			{
-				object val = e.NewValue;
 				// Only a boxed long is stored, matching the property type.
-				if (val is long long1)
+				if (e.NewValue is long count)
 				{
-					Properties.Settings.Default.maxSimultaneousOperations = long1;
+					Properties.Settings.Default.maxSimultaneousOperations = count;
 				}
 			}
 		}
