@@ -230,13 +230,11 @@ namespace CydaTra
 				return;
 			}
 
-			var dest = item.DestinationFilenames;
-
-			if (dest is string[] dest2 && dest2.Length == 1)
+			if (item.DestinationFilenames is string[] filenames && filenames.Length == 1)
 			{
 				try
 				{
-					Process.Start(dest2.First());
+					Process.Start(filenames.First());
 				}
 				catch { }
 			}
@@ -259,11 +257,9 @@ namespace CydaTra
 				}
 				else
 				{
-					var dest = item.DestinationFilenames;
-
-					if (dest is string[] dest2 && dest2.Length > 0)
+					if (item.DestinationFilenames is string[] filenames && filenames.Length > 0)
 					{
-						Process.Start(Path.GetDirectoryName(dest2[0]));
+						Process.Start(Path.GetDirectoryName(filenames[0]));
 					}
 				}
 			}
