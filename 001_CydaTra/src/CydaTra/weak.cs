@@ -25,9 +25,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Messenger.MessageDelegate(dict =>
 			{
-				if (weak.TryGetTarget(out Self self2))
+				if (weak.TryGetTarget(out Self target))
 				{
-					handler(self2, dict);
+					handler(target, dict);
 				}
 				else
 				{
@@ -44,9 +44,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new EventHandler((o, e) =>
 			{
-				if (weak.TryGetTarget(out Self self2))
+				if (weak.TryGetTarget(out Self target))
 				{
-					handler(self2, o, e);
+					handler(target, o, e);
 				}
 				else
 				{
@@ -60,9 +60,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new DependencyPropertyChangedEventHandler((o, e) =>
 			{
-				if (weak.TryGetTarget(out Self self2))
+				if (weak.TryGetTarget(out Self target))
 				{
-					handler(self2, o, e);
+					handler(target, o, e);
 				}
 				else
 				{
@@ -76,9 +76,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new NotifyCollectionChangedEventHandler((o, e) =>
 			{
-				if (weak.TryGetTarget(out Self self2))
+				if (weak.TryGetTarget(out Self target))
 				{
-					handler(self2, o, e);
+					handler(target, o, e);
 				}
 				else
 				{
@@ -92,9 +92,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Action(() =>
 			{
-				if (weak.TryGetTarget(out Self self2))
+				if (weak.TryGetTarget(out Self target))
 				{
-					action(self2);
+					action(target);
 				}
 				else
 				{
@@ -111,9 +111,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Func<R>(() =>
 			{
-				if (weak.TryGetTarget(out Self self2))
+				if (weak.TryGetTarget(out Self target))
 				{
-					return action(self2);
+					return action(target);
 				}
 				else
 				{
@@ -130,9 +130,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Action<T1>(arg1 =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					action(self2, arg1);
+					action(target, arg1);
 				}
 				else
 				{
@@ -146,9 +146,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Func<T1, R>(arg1 =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					return action(self2, arg1);
+					return action(target, arg1);
 				}
 				else
 				{
@@ -162,9 +162,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Action<T1, T2>((arg1, arg2) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					action(self2, arg1, arg2);
+					action(target, arg1, arg2);
 				}
 				else
 				{
@@ -178,9 +178,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Func<T1, T2, R>((arg1, arg2) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					return action(self2, arg1, arg2);
+					return action(target, arg1, arg2);
 				}
 				else
 				{
@@ -194,9 +194,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Action<T1, T2, T3>((arg1, arg2, arg3) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					action(self2, arg1, arg2, arg3);
+					action(target, arg1, arg2, arg3);
 				}
 				else
 				{
@@ -210,9 +210,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Func<T1, T2, T3, R>((arg1, arg2, arg3) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					return action(self2, arg1, arg2, arg3);
+					return action(target, arg1, arg2, arg3);
 				}
 				else
 				{
@@ -226,9 +226,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Action<T1, T2, T3, T4>((arg1, arg2, arg3, arg4) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					action(self2, arg1, arg2, arg3, arg4);
+					action(target, arg1, arg2, arg3, arg4);
 				}
 				else
 				{
@@ -242,9 +242,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Func<T1, T2, T3, T4, R>((arg1, arg2, arg3, arg4) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					return action(self2, arg1, arg2, arg3, arg4);
+					return action(target, arg1, arg2, arg3, arg4);
 				}
 				else
 				{
@@ -258,9 +258,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Action<T1, T2, T3, T4, T5>((arg1, arg2, arg3, arg4, arg5) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					action(self2, arg1, arg2, arg3, arg4, arg5);
+					action(target, arg1, arg2, arg3, arg4, arg5);
 				}
 				else
 				{
@@ -274,9 +274,9 @@ namespace CydaTra
 			WeakReference<Self> weak = new WeakReference<Self>(self);
 			return new Func<T1, T2, T3, T4, T5, R>((arg1, arg2, arg3, arg4, arg5) =>
 			{
-				if (weak.TryGetTarget(out var self2))
+				if (weak.TryGetTarget(out var target))
 				{
-					return action(self2, arg1, arg2, arg3, arg4, arg5);
+					return action(target, arg1, arg2, arg3, arg4, arg5);
 				}
 				else
 				{
