@@ -35,7 +35,7 @@ namespace CydaTra.DeviceConsole
 		/// </summary>
 		public static DependencyProperty SelectedThemeProperty = DependencyProperty.Register("SelectedTheme",
 		         typeof(int), typeof(DeviceConsoleSettingsWindowController),
-		         new PropertyMetadata((int)0,
+		         new PropertyMetadata(0,
 		         new PropertyChangedCallback((DependencyObject o, DependencyPropertyChangedEventArgs e) =>
 		 {
 		 	var window = o as DeviceConsoleSettingsWindowController;
