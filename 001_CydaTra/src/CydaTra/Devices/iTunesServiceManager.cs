@@ -228,7 +228,7 @@ namespace CydaTra.Devices
 
 
 		[STAThread]
-		private void _UnRegistertDeviceASync(int pDeviceHandle)
+		private void _UnRegisterDeviceASync(int pDeviceHandle)
 		{
 			Task task = new Task(() => _UnRegisterDevice(pDeviceHandle));
 			task.Start();
