@@ -189,21 +189,21 @@ internal class OperationObserver
 		// An ended item stays in AllItems and Items until RemoveFinishedOperations removes it.
 		System.Windows.Application.Current?.Dispatcher.BeginInvoke((Action)delegate
 		{
-			var (operationItem, operationItem2) = ItemFor(operation);
-			operationItem?.Refresh();
-			operationItem2?.Refresh();
+			var (mainItem, extraItem) = ItemFor(operation);
+			mainItem?.Refresh();
+			extraItem?.Refresh();
 			UpdateNumberOfRunningOperations();
-			if (operationItem != null)
+			if (mainItem != null)
 			{
-				this.OnOperationEnd?.Invoke(operationItem, new EventArgs());
-				string deviceUDID = operationItem.DeviceUDID;
+				this.OnOperationEnd?.Invoke(mainItem, new EventArgs());
+				string deviceUDID = mainItem.DeviceUDID;
 				if (deviceUDID != null)
 				{
 					IPC.SendMessageTocydaTraMini("UpdateInfoForDeviceWithUDID", deviceUDID, false);
 				}
-				operationItem.ReleaseOperation();
+				mainItem.ReleaseOperation();
 			}
-			operationItem2?.ReleaseOperation();
+			extraItem?.ReleaseOperation();
 			// Counts stay correct only if Running is already false after the Refresh above.
 			if (NumberOfRunningOperations <= 0)
 			{
@@ -330,9 +330,9 @@ internal class OperationObserver
 		case LegacyOperation legacyOperation:
 			operationItem = new LegacyOperationItem(legacyOperation);
 			break;
-		case Operation operation2:
-			AddCoreOperationCallbacks(operation2);
-			operationItem = new CoreOperationItem(operation2);
+		case Operation coreOperation:
+			AddCoreOperationCallbacks(coreOperation);
+			operationItem = new CoreOperationItem(coreOperation);
 			break;
 		default:
 			return null;
@@ -348,7 +348,7 @@ internal class OperationObserver
 	{
 		lock (Lock)
 		{
-			ExtraItems.RemoveAll((IOperationItem o) => (object)o == item);
+			ExtraItems.RemoveAll((IOperationItem o) => o == item);
 		}
 	}
 }
