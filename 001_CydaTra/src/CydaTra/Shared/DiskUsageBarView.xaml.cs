@@ -106,16 +106,16 @@ namespace CydaTra.Shared
                 // Example: ActualWidth 300, photos 16 and max 64 give 300 × 16/64 = 75.
                 // ActualWidth is 0 before the first layout pass, so all widths are 0 until a
                 // resize triggers a recompute.
-                PhotosWidth = ActualWidth * ((double)PhotosDiskUsage / maxValue);
-                AudioWidth = ActualWidth * ((double)AudioDiskUsage / maxValue);
-                VideoWidth = ActualWidth * ((double)VideoDiskUsage / maxValue);
-                PodcastsWidth = ActualWidth * ((double)PodcastDiskUsage / maxValue);
-                BooksWidth = ActualWidth * ((double)BooksDiskUsage / maxValue);
-                AppsWidth = ActualWidth * ((double)AppsDiskUsage / maxValue);
-                DocumentsWidth = ActualWidth * ((double)DocumentsDiskUsage / maxValue);
-                LogsWidth = ActualWidth * ((double)LogsDiskUsage / maxValue);
-                SystemWidth = ActualWidth * ((double)SystemDiskUsage / maxValue);
-                OtherWidth = ActualWidth * ((double)otherDiskUsage / maxValue);
+                PhotosWidth = ActualWidth * (PhotosDiskUsage / maxValue);
+                AudioWidth = ActualWidth * (AudioDiskUsage / maxValue);
+                VideoWidth = ActualWidth * (VideoDiskUsage / maxValue);
+                PodcastsWidth = ActualWidth * (PodcastDiskUsage / maxValue);
+                BooksWidth = ActualWidth * (BooksDiskUsage / maxValue);
+                AppsWidth = ActualWidth * (AppsDiskUsage / maxValue);
+                DocumentsWidth = ActualWidth * (DocumentsDiskUsage / maxValue);
+                LogsWidth = ActualWidth * (LogsDiskUsage / maxValue);
+                SystemWidth = ActualWidth * (SystemDiskUsage / maxValue);
+                OtherWidth = ActualWidth * (otherDiskUsage / maxValue);
 
                 // Each text is the localised label, one space, then the human-readable size. Texts
                 // are rebuilt on every update, so a change of language appears on the next call. A
