@@ -106,7 +106,7 @@ namespace CydaTra.Shared
             e.Handled = true;
             // Selection changes before the control is loaded are ignored, so the selection made in
             // LoadBackupLocationItems does not trigger the space warning.
-            if (!IsLoaded || _ListView.SelectedItem == null || !(_ListView.SelectedItem != null)) {
+            if (!IsLoaded || _ListView.SelectedItem == null) {
                 return;
             }
             if (!(_ListView.SelectedItem is LegacyBackupLocationItem item)) {
