@@ -720,14 +720,14 @@ namespace CydaTra.Wizards
             // page working on a device other than the window's, then the window's Device. The
             // device menu stays hidden unless the screen-data device is an unpaired iOS device.
             if (CurrentController is WizardWindowScreenDataController { ScreenData: not null } screenDataController) {
-                var device = screenDataController is WizardWindowScreenDataController dataController ? dataController.ScreenData?.device()?.unsafePointer() : null;
+                var device = screenDataController.ScreenData?.device()?.unsafePointer();
                 if (device is not null) {
                     _DeviceName = device.displayName();
                     _DeviceDescription = device.description();
 
                     if (device.type() == Device.Type.iOS) {
-                        iOSDevice paired = device.ConvertToType<iOSDevice>();
-                        if (paired is not null && !paired.isPaired()) {
+                        iOSDevice screenIOSDevice = device.ConvertToType<iOSDevice>();
+                        if (screenIOSDevice is not null && !screenIOSDevice.isPaired()) {
                             _DeviceMenu.Visibility = Visibility.Visible;
                         }
                     }
