@@ -68,9 +68,8 @@ namespace NORSANEX.Manifests
         public static NSDictionary ConvertToCydaTraPFM(Manifest yamlRoot)
         {
             var genericDictionary = Convert(yamlRoot);
-            var dictionary = ThirdPartyManifest.ConvertToCydaTra((Dictionary<string, object>)genericDictionary.ToDictionary());
-            var pfm = NSObject.Wrap(dictionary);
-            return pfm;
+            var dictionary = ThirdPartyManifest.ConvertToCydaTra(genericDictionary.ToDictionary());
+            return NSObject.Wrap(dictionary);
         }
 
         /// <summary>

@@ -17,8 +17,7 @@ namespace NORSANEX.Manifests
         {
             NORSANEX.Manifests.ManifestBundle.Bundle bundle = new NORSANEX.Manifests.ManifestBundle.Bundle(path);
             
-            NSDictionary manifest = bundle.GetManifest();
-            return manifest;
+            return bundle.GetManifest();
         }
     }
 }

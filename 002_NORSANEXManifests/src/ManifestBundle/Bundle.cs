@@ -159,7 +159,7 @@ namespace NORSANEX.Manifests.ManifestBundle
                         // Fills the template's PayloadDisplayName, PayloadDescription, PayloadType
                         // and PayloadIdentifier subkeys with defaults taken from this manifest;
                         // only the first subkey with each name is changed.
-                        if (templateSubkeysArray.FirstOrDefault(subkey => (((NSObject)subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadDisplayName")) is NSDictionary payloadDisplayNameSubkey)
+                        if (templateSubkeysArray.FirstOrDefault(subkey => ((subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadDisplayName")) is NSDictionary payloadDisplayNameSubkey)
                         {
                             payloadDisplayNameSubkey["pfm_default"] = new NSString(pfmTitle);
                         }
@@ -167,18 +167,18 @@ namespace NORSANEX.Manifests.ManifestBundle
 
                     if (pfmDescription != null)
                     {
-                        if (templateSubkeysArray.FirstOrDefault(subkey => (((NSObject)subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadDescription")) is NSDictionary payloadDescriptionSubkey)
+                        if (templateSubkeysArray.FirstOrDefault(subkey => ((subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadDescription")) is NSDictionary payloadDescriptionSubkey)
                         {
                             payloadDescriptionSubkey["pfm_default"] = new NSString(pfmDescription);
                         }
                     }
 
-                    if (templateSubkeysArray.FirstOrDefault(subkey => (((NSObject)subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadType")) is NSDictionary payloadTypeSubkey)
+                    if (templateSubkeysArray.FirstOrDefault(subkey => ((subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadType")) is NSDictionary payloadTypeSubkey)
                     {
                         payloadTypeSubkey["pfm_default"] = new NSString(pfmDomain);
                     }
 
-                    if (templateSubkeysArray.FirstOrDefault(subkey => (((NSObject)subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadIdentifier")) is NSDictionary payloadIdentifierSubkey)
+                    if (templateSubkeysArray.FirstOrDefault(subkey => ((subkey as NSDictionary)?.TryGetValue("pfm_name", out NSObject pfmNameObject) ?? false) && (pfmNameObject is NSString pfmNameString) && (pfmNameString.ToString() == "PayloadIdentifier")) is NSDictionary payloadIdentifierSubkey)
                     {
                         payloadIdentifierSubkey["pfm_default"] = new NSString(pfmDomain);
                     }

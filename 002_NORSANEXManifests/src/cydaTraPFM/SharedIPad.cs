@@ -87,8 +87,8 @@ namespace NORSANEX.Manifests.cydaTraPFM
 
 
 			pfmFragment.Set("pfmx_mode", Mode?.RawValue());
-			pfmFragment.Set("pfmx_device_channel", (object)DeviceChannel);
-			pfmFragment.Set("pfmx_user_channel", (object)UserChannel);
+			pfmFragment.Set("pfmx_device_channel", DeviceChannel);
+			pfmFragment.Set("pfmx_user_channel", UserChannel);
 			pfmFragment.Set("pfmx_allowed_scopes", AllowedScopes?.ToList<object>());
 
 			return pfmFragment;

@@ -277,8 +277,8 @@ namespace NORSANEX.Manifests.cydaTraPFM
             var deprecated = subkey.Get(oldDeprecatedKey) as string;
             // pfm_supervised and pfm_user_approved are honoured only for the Device model. For
             // every other model they stay null.
-            bool? supervised = (BackEnd.SupportedOSes.Models)model == BackEnd.SupportedOSes.Models.Device ? subkey.Get("pfm_supervised") as bool? : null;
-            bool? userApproved = (BackEnd.SupportedOSes.Models)model == BackEnd.SupportedOSes.Models.Device ? subkey.Get("pfm_user_approved") as bool? : null;
+            bool? supervised = model == BackEnd.SupportedOSes.Models.Device ? subkey.Get("pfm_supervised") as bool? : null;
+            bool? userApproved = model == BackEnd.SupportedOSes.Models.Device ? subkey.Get("pfm_user_approved") as bool? : null;
             // pfm_unique has the opposite sense of Multiple, so true gives false and false gives
             // true. An absent or non-bool value leaves Multiple null.
             bool? multiple = subkey.Get("pfm_unique") is bool unique ? !unique : null;
