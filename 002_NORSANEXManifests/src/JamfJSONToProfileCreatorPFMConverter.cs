@@ -48,8 +48,8 @@ namespace NORSANEX.Manifests
             NSArray topLevelManifestSubkeyArray = null;
             // Stays null when the template has no pfm_subkeys array; the default-value helper is
             // then handed null.
-            if (manifestDict.TryGetValue("pfm_subkeys", out NSObject topLevelManifestSubkeys) && topLevelManifestSubkeys is NSArray topLevelManifestSubkeyArrayArray)
-                topLevelManifestSubkeyArray = topLevelManifestSubkeyArrayArray;
+            if (manifestDict.TryGetValue("pfm_subkeys", out NSObject topLevelManifestSubkeys) && topLevelManifestSubkeys is NSArray templateSubkeyArray)
+                topLevelManifestSubkeyArray = templateSubkeyArray;
 
             if (jamfManifest.Title is string title)
             {
@@ -249,9 +249,9 @@ namespace NORSANEX.Manifests
                     pfmSubkey.Add("pfm_format", new NSString(pattern));
 
 
-            if (prop.Options is PropertyOptions optionCollection)
+            if (prop.Options is PropertyOptions options)
             {
-                if (prop.Options?.EnumTitles is var titlesCollection && titlesCollection != null)
+                if (options.EnumTitles is var titlesCollection && titlesCollection != null)
                 {
                     var pfmRangeTitlesList = new NSArray();
                     foreach(var item in titlesCollection)
@@ -269,7 +269,7 @@ namespace NORSANEX.Manifests
                         pfmSubkey.Add("pfm_range_list_titles", pfmRangeTitlesList);
                 }
 
-                if (prop.Options?.InputAttributes?.Placeholder is string valuePlaceholder)
+                if (options.InputAttributes?.Placeholder is string valuePlaceholder)
                     pfmSubkey.Add("pfm_value_placeholder", valuePlaceholder);
             }
             

@@ -81,13 +81,13 @@ namespace NORSANEX.Manifests
         private static Dictionary<string, object> JSONCompatibleDictionary(NSDictionary plistDictionary)
         {
             var dictionary = new Dictionary<string, object>();
-            foreach (var key in plistDictionary)
+            foreach (var entry in plistDictionary)
             {
                 // Entries whose key is not a string are skipped, as are entries whose value
                 // converts to null. An empty input yields an empty dictionary.
-                if (key.Key is string keyString)
+                if (entry.Key is string keyString)
                 {
-                    var value = JSONCompatibleObject(key.Value);
+                    var value = JSONCompatibleObject(entry.Value);
                     if (value != null)
                     {
                         dictionary[keyString] = value;

@@ -152,12 +152,12 @@ namespace NORSANEX.Manifests.ManifestBundle
 
             returnValue["pfm_subkeys"] = subkeysArray;
 
-            foreach (KeyValuePair<string, Dictionary<string, string>> main in intermediaryDictionary.Value)
+            foreach (KeyValuePair<string, Dictionary<string, string>> keyNameEntry in intermediaryDictionary.Value)
             {
-                string key = main.Key;
+                string key = keyNameEntry.Key;
                 NSDictionary subkeyDictionary = new NSDictionary();
                 subkeyDictionary["pfm_name"] = new NSString(key);
-                foreach (KeyValuePair<string, string> keyPFMItem in main.Value)
+                foreach (KeyValuePair<string, string> keyPFMItem in keyNameEntry.Value)
                 {
                     subkeyDictionary[keyPFMItem.Key] = new NSString(keyPFMItem.Value);
                 }

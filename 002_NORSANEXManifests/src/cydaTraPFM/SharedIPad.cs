@@ -52,10 +52,10 @@ namespace NORSANEX.Manifests.cydaTraPFM
 			}
 
 			if(pfmFragment.TryGetValue("pfmx_allowed_scopes", out var scopesValue)
-				&& scopesValue is List<object> swiftScopeList)
+				&& scopesValue is List<object> scopeList)
 			{
 				// Non-string entries are dropped rather than rejected, so ["a", 1] yields ["a"].
-				AllowedScopes = swiftScopeList.OfType<string>().ToArray();
+				AllowedScopes = scopeList.OfType<string>().ToArray();
 			}
 			else
 			{
