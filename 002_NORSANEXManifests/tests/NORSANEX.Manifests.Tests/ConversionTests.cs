@@ -28,7 +28,7 @@ namespace NORSANEX.Manifests.Tests
         }
     }
 
-    public class JobTests
+    public class ConversionTests
     {
         private const string PasscodeYaml = @"
 title: Passcode
